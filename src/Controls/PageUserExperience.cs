@@ -19,6 +19,7 @@ namespace Quadato.Controls
 
         public PageUserExperience()
         {
+            this.InitializeComponent();
         }
 
         public int CurrentGuiColorScheme

@@ -13,13 +13,9 @@ using Microsoft.Win32;
 using System.Net.NetworkInformation;
 using System.Linq;
 using System.Globalization;
-using WPFRadioButtonCtx;
-using Quadato.EplApi.SynchLib;
 using Quadato.Installer.Msi;
 using Quadato.Installer.XmlData;
 using Quadato.Installer.RegistryData;
-using Quadato.Installer.DefaultDirectories;
-using Quadato.Installer.AdvertisedProductID;
 using Quadato.Controls;
 using Microsoft.Web.WebView2.Core;
 using System.Windows.Media.Animation;
@@ -456,18 +452,18 @@ namespace Quadato.SetupManager
 				}
 				m_InstallMode = (int) InstallModeType.i_InstallQuadato;
 				// in Standard setup process show all dialogs besides Logging
-				m_DlgPageIdxList.Add((int) TDialogProcessIdx.p_Standard);
-				m_DlgPageIdxList.Add((int) TDialogProcessIdx.p_Target);
+				m_DlgPageIdxList.Add((int) PageIndex.SelectPackage);
+				m_DlgPageIdxList.Add((int) PageIndex.Properties);
 				// The user experience page sits between the target and install pages only when
 				// enabled.
 				if (m_AddDialogUserExperience)
-					m_DlgPageIdxList.Add((int) TDialogProcessIdx.p_UserExperiencePlan);
-				m_DlgPageIdxList.Add((int) TDialogProcessIdx.p_Install);
+					m_DlgPageIdxList.Add((int) PageIndex.UserExperience);
+				m_DlgPageIdxList.Add((int) PageIndex.Install);
 				// Deactivate Expanders in Install-View
 				PageInstall.ActivateExpanderData(false);
 				PageInstall.ActivateExpanderFeatures(false);
 				PageInstall.ResizeInstallExpanderDataListView(true);
-				m_DlgPageCurrentIdx = (int) TDialogProcessIdx.p_Standard;
+				m_DlgPageCurrentIdx = (int) PageIndex.SelectPackage;
 			}
 			else
 			{
@@ -479,8 +475,8 @@ namespace Quadato.SetupManager
 						// Mode Remove
 						// there exists some packages to remove
 						m_InstallMode = (int) InstallModeType.i_RepeatRemoveQuadato;
-						m_DlgPageIdxList.Add((int) TDialogProcessIdx.p_Version);
-						m_DlgPageIdxList.Add((int) TDialogProcessIdx.p_Finish);
+						m_DlgPageIdxList.Add((int) PageIndex.SelectVersion);
+						m_DlgPageIdxList.Add((int) PageIndex.Remove);
 						m_DlgPageCurrentIdx = 0;
 						PageProperties.PropertiesData.DataContext = null;
 						PageSelectPackage.SelectPackageLogging.DataContext = null;
@@ -495,7 +491,7 @@ namespace Quadato.SetupManager
 					}
 					else 
 					{
-						m_PageButtonControl[(int) TDialogProcessIdx.p_Standard].ButtonNext.IsVisible = false;
+						m_PageButtonControl[(int) PageIndex.SelectPackage].ButtonNext.IsVisible = false;
 						PageSelectPackage.SetMessages("FileNotFound", m_SelectableProducts.XmlFilePath);
 					}
 				}
@@ -503,7 +499,7 @@ namespace Quadato.SetupManager
 				{
 					// Application exit
 					PageSelectPackage.SetMessages("FileCorrupt", m_SelectableProducts.XmlFilePath);
-					m_PageButtonControl[(int) TDialogProcessIdx.p_Standard].ButtonNext.IsVisible = false;
+					m_PageButtonControl[(int) PageIndex.SelectPackage].ButtonNext.IsVisible = false;
 				}
 			}
 		}
@@ -517,7 +513,7 @@ namespace Quadato.SetupManager
 			// version.
 			NewVersion();	// then only the property of the xml-knot correspondence to the version m_commandlineArgs[2] is cared
 			// directly remove
-			m_DlgPageIdxList.Add((int) TDialogProcessIdx.p_Finish);
+			m_DlgPageIdxList.Add((int) PageIndex.Remove);
 			m_DlgPageCurrentIdx = 0;
 			PageProperties.PropertiesData.DataContext = null;
 			PageSelectPackage.SelectPackageLogging.DataContext = null;
@@ -533,15 +529,15 @@ namespace Quadato.SetupManager
 		private void ProcessCommandlineParameter_Remove()
 		{
 			m_InstallMode = (int ) InstallModeType.i_RemoveQuadato;
-			m_DlgPageIdxList.Add((int) TDialogProcessIdx.p_Finish);
+			m_DlgPageIdxList.Add((int) PageIndex.Remove);
 			m_DlgPageCurrentIdx = 0;
 			// remove without modaldialog
 			m_ApplicationToRemove = m_commandlineArgs[3];
 			m_ApplicationTarget = m_commandlineArgs[5];
 			if (SetProductInfoList(m_ApplicationToRemove, true) == false)
 			{
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Finish].ButtonFinish.IsVisible = true;
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Finish].ButtonRemove.IsVisible = false;
+				m_PageButtonControl[(int) PageIndex.Remove].ButtonFinish.IsVisible = true;
+				m_PageButtonControl[(int) PageIndex.Remove].ButtonRemove.IsVisible = false;
 			}
 			else
 			{
@@ -550,8 +546,8 @@ namespace Quadato.SetupManager
 				PageSelectPackage.SelectPackageTarget.DataContext = null;
 				PageSelectPackage.SelectPackagePackage.DataContext = null;
 				PageSelectPackage.SelectPackageTrialEdu.DataContext = null;
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Finish].ButtonFinish.IsVisible = false;
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Finish].ButtonRemove.IsVisible = true;
+				m_PageButtonControl[(int) PageIndex.Remove].ButtonFinish.IsVisible = false;
+				m_PageButtonControl[(int) PageIndex.Remove].ButtonRemove.IsVisible = true;
 				PageRemove.ActivateExpanderData(true);
 				PageRemove.ActivateCompanyRepresentation(null, false);
 				PageRemove.RebootIsVisible(false);
@@ -560,22 +556,22 @@ namespace Quadato.SetupManager
 		private void ProcessCommandlineParameter_Modify()
 		{
 			m_InstallMode = (int ) InstallModeType.i_ModifyQuadato;
-			m_DlgPageIdxList.Add((int) TDialogProcessIdx.p_Install);
+			m_DlgPageIdxList.Add((int) PageIndex.Install);
 			m_DlgPageCurrentIdx = 0;
 			m_ApplicationToModify = m_commandlineArgs[3];
 			m_ApplicationTarget = m_commandlineArgs[5];
 			if (m_ShowCommandButton)
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Install].ButtonCommand.IsVisible = false;
+				m_PageButtonControl[(int) PageIndex.Install].ButtonCommand.IsVisible = false;
 			if (SetApplicationDataReg() == false)
 			{
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Install].ButtonInstall.IsVisible = true;
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Install].ButtonModify.IsVisible = false;
+				m_PageButtonControl[(int) PageIndex.Install].ButtonInstall.IsVisible = true;
+				m_PageButtonControl[(int) PageIndex.Install].ButtonModify.IsVisible = false;
 			}
 			else
 			{
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Install].ButtonFinish.IsVisible = false;
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Install].ButtonInstall.IsVisible = false;
-				m_PageButtonControl[(int) TDialogProcessIdx.p_Install].ButtonModify.IsVisible = true;
+				m_PageButtonControl[(int) PageIndex.Install].ButtonFinish.IsVisible = false;
+				m_PageButtonControl[(int) PageIndex.Install].ButtonInstall.IsVisible = false;
+				m_PageButtonControl[(int) PageIndex.Install].ButtonModify.IsVisible = true;
 				// Clear / Disable Property and Selection, Hide
 				PageProperties.PropertiesData.DataContext = null;
 				PageSelectPackage.SelectPackageLogging.DataContext = null;
@@ -731,6 +727,15 @@ namespace Quadato.SetupManager
 			}
 			return ret;
 		}
+		private void NewVersion()
+		{
+			// Loads the products and patches of the selected version for removal, read from the
+			// same registry view as the version list.
+			m_InstallMode = (int) InstallModeType.i_RepeatRemoveQuadato;
+			string version = m_Versions.ValueList[m_Versions.Selected];
+			RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+			SetProductInfoList(GetVersionUuids(root, version), version);
+		}
 	#endregion Modify
 
 	#region SetupOptions
@@ -808,14 +813,14 @@ namespace Quadato.SetupManager
 			foreach (ProductInfo pi in m_ProductInfoList)
 			{
 				// Any installed language package blocks rebinding of the UI language list.
-				if(pi.Type == (Int32)ProductType.PRODUCTTYPE_LNG)
+				if(pi.Type == (Int32)ProductType.Shared)
 				{
 					if(IsApplicationInstalled(pi.ProductCode))
 					{
 						inprogress = true;	
 					}
 				}
-				if(pi.Type == (Int32)ProductType.PRODUCTTYPE_DATA)
+				if(pi.Type == (Int32)ProductType.SharedData)
 				{
 					if(IsApplicationInstalled(pi.ProductCode))
 					{

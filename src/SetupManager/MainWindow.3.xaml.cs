@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Management;
 
-using Quadato.Setup;
 using Microsoft.Win32;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;

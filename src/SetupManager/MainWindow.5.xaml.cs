@@ -54,7 +54,7 @@ namespace Quadato.SetupManager
             m_LogSettings.LogSetMsiLogging();
             // The installer's own UI is turned off so that messages reach _OnExternalUI through
             // m_MessageFilter and feed this window's progress display.
-            MSIdll.MsiSetInternalUI(MSIdll.INSTALLUILEVEL.MSIUILEVEL_NONE | MSIdll.INSTALLUILEVEL.MSIUILEVEL_SOURCERESONLY, ref InternalHandle);
+            MSIdll.MsiSetInternalUI(MSIdll.INSTALLUILEVEL.INSTALLUILEVEL_NONE | MSIdll.INSTALLUILEVEL.INSTALLUILEVEL_SOURCERESONLY, ref InternalHandle);
             MSIdll.MsiSetExternalUI(externalUI, m_MessageFilter, IntPtr.Zero);
             string availableFeatures = "";
             string addFeatures = "";
@@ -829,6 +829,24 @@ namespace Quadato.SetupManager
                             packageDataSize[0] += pi.PackageProgSize;
                             packageDataSize[1] += pi.PackageDataSize;
                         }
+                    }
+                }
+            }
+            return packageDataSize;
+        }
+        //----------------------------------------------------------------------
+        long[] SizeOfCheckedGuiPackages()
+        {
+            // Like GetTotalSize: 0=program, 1=data, for the GUI packages whose language is checked.
+            long[] packageDataSize = new long[2];
+            foreach (PackageInfo package in m_PIL_AvailableGuiLanguages)
+            {
+                foreach (LanguageInfo language in m_LIL_AvailableGuiLanguages)
+                {
+                    if (language.Checked && language.Id.ToString() == package.LanguageId)
+                    {
+                        packageDataSize[0] += package.ProgramSize;
+                        packageDataSize[1] += package.DataSize;
                     }
                 }
             }

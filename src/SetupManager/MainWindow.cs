@@ -125,6 +125,25 @@ namespace Quadato.SetupManager
       private List<string> m_ExcludeManagerInstallProductIds = new List<string> { "2100", "2101", "2110", "2111", "2112" };
       private UserXmlData m_UserXmlData = new UserXmlData();
       private bool m_isEventCalled_CoreWebView2InitializationCompleted = false;
+      private string[] m_commandlineArgs = null;
+      private string m_RegQuadatoRoot = Constants.reg_QuadatoKey;
+      // Licence products are not versioned: their InstallInfo sits right below their own key.
+      private string m_RegLicenseRoot = @"Software\QUADATO";
+      // INSTALLLOGMODE_VERBOSE, 4096, which is also the LCID Windows gives a culture it does not know.
+      private int m_LogMode = (int)MSIInterop.MSIdll.INSTALLLOGMODE.VERBOSE;
+      // Every message kind that _OnExternalUI handles.
+      private MSIInterop.MSIdll.INSTALLLOGMODE m_MessageFilter =
+         MSIInterop.MSIdll.INSTALLLOGMODE.FATALEXIT | MSIInterop.MSIdll.INSTALLLOGMODE.ERROR | MSIInterop.MSIdll.INSTALLLOGMODE.WARNING |
+         MSIInterop.MSIdll.INSTALLLOGMODE.USER | MSIInterop.MSIdll.INSTALLLOGMODE.INFO | MSIInterop.MSIdll.INSTALLLOGMODE.FILESINUSE |
+         MSIInterop.MSIdll.INSTALLLOGMODE.RESOLVESOURCE | MSIInterop.MSIdll.INSTALLLOGMODE.OUTOFDISKSPACE | MSIInterop.MSIdll.INSTALLLOGMODE.ACTIONSTART |
+         MSIInterop.MSIdll.INSTALLLOGMODE.ACTIONDATA | MSIInterop.MSIdll.INSTALLLOGMODE.PROGRESS | MSIInterop.MSIdll.INSTALLLOGMODE.COMMONDATA |
+         MSIInterop.MSIdll.INSTALLLOGMODE.INITIALIZE | MSIInterop.MSIdll.INSTALLLOGMODE.TERMINATE | MSIInterop.MSIdll.INSTALLLOGMODE.SHOWDIALOG |
+         MSIInterop.MSIdll.INSTALLLOGMODE.RMFILESINUSE | MSIInterop.MSIdll.INSTALLLOGMODE.INSTALLSTART | MSIInterop.MSIdll.INSTALLLOGMODE.INSTALLEND;
+      private int m_DlgPageCurrentIdx = 0;
+      private string m_DataInfoModify = "";
+      private string m_selectedApplicationInfoXml = "";
+      private string m_selectedApplicationSubDir = "";
+      private WebView2 webView = null;
 
       //=============================================================================
       //=============================================================================
@@ -273,16 +292,16 @@ namespace Quadato.SetupManager
          // The order of these Adds fixes the indexes used below and in m_DlgPageIdxList: 0
          // package, 1 properties, 2 install, 3 remove, 4 version, 5 user experience. Reordering
          // breaks the grid bindings.
-         m_PageButtonControl.Add(new PageButtonControl(Caption.kcPackage, false)); // PageSelectPackage
-         m_PageButtonControl.Add(new PageButtonControl(Caption.kcParameter, false)); // PageProperties         
-         m_PageButtonControl.Add(new PageButtonControl(Caption.kcInstall, false)); // PageInstall
+         m_PageButtonControl.Add(new PageButtonControl((int)PageType.SelectPackage, false)); // PageSelectPackage
+         m_PageButtonControl.Add(new PageButtonControl((int)PageType.Properties, false)); // PageProperties         
+         m_PageButtonControl.Add(new PageButtonControl((int)PageType.Install, false)); // PageInstall
          // m_ShowCommandButton starts as false, so unless it is set earlier the install page
          // command button is hidden.
          if (!m_ShowCommandButton) m_PageButtonControl[2].ButtonCommand.IsVisible = false;
 
-         m_PageButtonControl.Add(new PageButtonControl(Caption.kcRemove, false)); // PageRemove
-         m_PageButtonControl.Add(new PageButtonControl(Caption.kcVersion, false)); // PageSelectVersion
-         m_PageButtonControl.Add(new PageButtonControl(Caption.kcUserExperience, false)); // PageUserExperience
+         m_PageButtonControl.Add(new PageButtonControl((int)PageType.Remove, false)); // PageRemove
+         m_PageButtonControl.Add(new PageButtonControl((int)PageType.SelectVersion, false)); // PageSelectVersion
+         m_PageButtonControl.Add(new PageButtonControl((int)PageType.UserExperience, false)); // PageUserExperience
 
          // select
          PageSelectPackage.SelectPackageLogging.DataContext = m_LogSettings;
@@ -397,6 +416,32 @@ namespace Quadato.SetupManager
 
          Init_F1();
          Init_Save();
+      }
+
+      //-----------------------------------------------------------------------------
+
+      /// <summary>
+      /// F1, pressed or clicked on a page, shows or hides the install page's Command button, which
+      /// writes the msiexec lines of an install to a command file instead of running them. A
+      /// modify run has no such lines, so there the button stays hidden.
+      /// </summary>
+      private void Init_F1()
+      {
+         CommandBindings.Add(new System.Windows.Input.CommandBinding(System.Windows.Input.ApplicationCommands.Help, (sender, e) =>
+         {
+            m_ShowCommandButton = !m_ShowCommandButton;
+            m_PageButtonControl[(int)PageIndex.Install].ButtonCommand.IsVisible = m_ShowCommandButton && m_InstallMode != (int)InstallModeType.i_ModifyQuadato;
+         }));
+      }
+
+      //-----------------------------------------------------------------------------
+
+      /// <summary>
+      /// Ctrl+S saves the log settings for the machine and the colour scheme for the user.
+      /// </summary>
+      private void Init_Save()
+      {
+         CommandBindings.Add(new System.Windows.Input.CommandBinding(System.Windows.Input.ApplicationCommands.Save, (sender, e) => m_LogSettings.LogFileSetConfig()));
       }
 
       //-----------------------------------------------------------------------------

@@ -243,6 +243,51 @@ namespace Quadato.SetupManager
         }
 
         /// <summary>
+        /// Installs the GUI language packages whose language is checked, each like
+        /// InstallInstallerPackage; with no handler only their msiexec lines are recorded.
+        /// </summary>
+        private void InstallGuiPackages(MSIInterop.MSIdll.InstallUIHandler iuihdl)
+        {
+            foreach (PackageInfo package in m_PIL_AvailableGuiLanguages)
+            {
+                if (!m_LIL_AvailableGuiLanguages.Any(li => li.Checked && li.Id.ToString() == package.LanguageId))
+                    continue;
+                if (m_ExecInstall && iuihdl != null)
+                {
+                    // Shown after the product name in the progress messages.
+                    m_CurrentLanguagePackageName = package.ApplicationName;
+                    m_LogSettings.InstallBegin(package.PackagePathName, "");
+                    MSIInterop.MSIdll.MsiSetExternalUI(iuihdl, m_MessageFilter, IntPtr.Zero);
+                    MSIInterop.MSIdll.MsiInstallProduct(package.PackagePathName, "");
+                    m_LogSettings.InstallEnd(package.PackagePathName);
+                    m_CurrentLanguagePackageName = string.Empty;
+                }
+
+                string line = m_CommandInstallPrefix + "msiexec /I " + "\"" + package.PackagePathName + "\"" + " /qb /norestart";
+                if (!m_CommandLines.Contains(line))
+                {
+                    m_CommandLines.Add(line);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Removes the installed GUI language packages along with product pi, each like
+        /// RemovePackage.
+        /// </summary>
+        private void RemoveGuiPackages(ProductInfo pi, MSIInterop.MSIdll.InstallUIHandler iuihdl)
+        {
+            m_LogSettings.LogFileWriteLine("[RemoveGuiPackages] GUI packages of ProductCode: " + pi.ProductCode);
+            foreach (PackageInfo package in m_PIL_AvailableGuiLanguages)
+            {
+                if (IsApplicationInstalled(package.ProductCode))
+                {
+                    RemovePackage(iuihdl, package.ProductCode);
+                }
+            }
+        }
+
+        /// <summary>
         /// Runs every prerequisite check and fills the error text on the select-package page. It
         /// returns false and hides Next on a blocking failure. Install mode 5 skips all checks and
         /// always returns true.

@@ -585,6 +585,30 @@ namespace Quadato.SetupManager
         private void SetLicensePropertiesReg(string regpath) {
         }
 
+        private void SetStandardPropertiesToCurrent() {
+            foreach (Property p in SelectedProductPropertyList ( )) p.CurrentValue = p.StandardValue;
+        }
+
+        /// <summary>
+        /// A property that the earlier installation did not store keeps its standard value.
+        /// </summary>
+        private void SetLastVersionPropertiesToCurrent() {
+            foreach (Property p in SelectedProductPropertyList ( )) p.CurrentValue = p.LastValue ?? p.StandardValue;
+        }
+
+        private Property[] SelectedProductPropertyList() {
+            ProductProperties pp = m_SelectedProductProperties;
+            return new Property[] { pp.SystemRoot, pp.AddonRoot, pp.DataRoot, pp.DataRootWrk, pp.CustomerCode, pp.CompanySettings, pp.StationSettings,
+                                    pp.UserSettings, pp.Measurement, pp.OnlineHelp, pp.GUIColorScheme, pp.DataFormats, pp.InstallLanguages };
+        }
+
+        /// <summary>
+        /// Without the add-on path the data paths are checked again before an install.
+        /// </summary>
+        private void UnselectAddonPath() {
+            m_LogSettings.AddonPath = false;
+        }
+
         /// <summary>
         /// A non-empty value for the same key in the user XML overrides the package value.
         /// </summary>
