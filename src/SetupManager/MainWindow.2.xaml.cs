@@ -96,10 +96,10 @@ namespace Quadato.SetupManager
 		{
 			try
 			{
-				// Takes the text after the first '=' or '?'; without one the index fails, is
-				// logged and the input is returned unchanged.
+				// Takes the folder after the '?' of "=C:?C:\path\"; without both characters the
+				// index fails, is logged and the input is returned unchanged.
 				string[] strgs = s.Split(new char[]{'=', '?'});
-				string path = strgs[1].TrimEnd(new char[]{'\\'});
+				string path = strgs[2].TrimEnd(new char[]{'\\'});
 				if (iswrkdir == false)
 				{
 					// For a non-working-directory entry the last path part is cut, turning a file

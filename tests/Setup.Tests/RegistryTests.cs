@@ -96,6 +96,21 @@ namespace Setup.Tests
             Assert.Null(data.GetData("ESS_CMDMEASUREMENT"));
             Assert.Contains(data.Logging, l => l == "Can't get data for key ESS_CMDMEASUREMENT");
         }
+
+        [Fact]
+        public void InstalledFoldersAreReadFromAfterTheDrive()
+        {
+            Product("Base", "2025.0.3", "{B}");
+            RegistryKey directories = Version("Base", "2025.0.3", Constants.reg_InfoDirectoriesSubkey);
+            directories.SetValue("SystemRoot", @"=C:?C:\a\b\");
+            directories.SetValue("DataRootWork", @"=C:?C:\w\x\");
+
+            var data = new InstalledProductData("2025.0.3", "{B}");
+
+            // SystemRoot loses its last directory, the product folder; DataRootWork is kept whole.
+            Assert.Equal(@"C:\a", data.GetData("ESS_CMDSYSTEMROOT"));
+            Assert.Equal(@"C:\w\x", data.GetData("ESS_CMDDATAROOTWRK"));
+        }
     }
 
     public class LogSettingsTests : IDisposable

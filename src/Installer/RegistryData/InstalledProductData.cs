@@ -313,15 +313,15 @@ namespace Quadato.Installer.RegistryData
                         {
                             string data = directoriesKey.GetValue(val).ToString();
                             // Stored values look like "=C:?C:\path\". Splitting on '=' and '?'
-                            // gives "", "C:", "C:\path\", so the part used is index 1, which is
-                            // "C:". Values without both characters are stored unchanged, including
-                            // the trailing backslash.
+                            // gives "", "C:", "C:\path\", so the part used is index 2, the folder.
+                            // Values without both characters are stored unchanged, including the
+                            // trailing backslash.
                             if (data.Contains('=') && data.Contains('?'))
                             {
                                 string[] dataparts = data.Split(charsToTrim);
 
-                                if (dataparts.Length > 1)
-                                    data = dataparts[1];                        
+                                if (dataparts.Length > 2)
+                                    data = dataparts[2];                        
 
                                 // Trailing backslashes are removed first so that LastIndexOf finds
                                 // the separator before the last directory, not the final slash.
