@@ -382,7 +382,13 @@ namespace Quadato.SetupManager
 			return 1;
 		}
 		private int DoEventActionData(string m) { return 1; }
-		private int DoEvents(string m)	{ return 1; }
+		private int DoEvents(string m)
+		{
+			// Windows Installer calls back on the window's thread: letting it draw, tick the
+			// progress timer and take a Cancel click here keeps the window alive during a run.
+			Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
+			return 1;
+		}
 		private int DoEventUser(string m)
 		{
 			m_LogSettings.LogFileWriteLine("[UserRequest] Question: "+m);
@@ -435,6 +441,7 @@ namespace Quadato.SetupManager
 			PageSelectPackage.SelectTargetIsVisible(false);
 			// hide modify button
 			m_PageButtonControl[2].ButtonModify.IsVisible = false;
+			m_PageButtonControl[2].ButtonFinish.IsVisible = false;
 			// then get all possible to install packages
 			int ret = SetApplicationSelectionComboBox();
 			// 0 means packages were found, -2 that the product list file is missing, -1 that it

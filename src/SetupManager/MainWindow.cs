@@ -347,6 +347,7 @@ namespace Quadato.SetupManager
          PageInstall.InstallGrid.DataContext = m_PageButtonControl[2];
          PageRemove.RemoveGrid.DataContext = m_PageButtonControl[3];
          PageSelectVersion.SelectVersionGrid.DataContext = m_PageButtonControl[4];
+         PageUserExperience.UserExperienceGrid.DataContext = m_PageButtonControl[5];
          PageProperties.ButtonLastVersion.DataContext = m_SelectedProductProperties;
          PageProperties.InstallUiLanguage.DataContext = m_CBD_SelectedLanguages;
          PageProperties.SetupMode = m_SetupMode;
