@@ -26,18 +26,6 @@ namespace Quadato.SetupManager
                 case "ButtonCancel":
                 case "InstallButtonCancel":
                 case "RemoveButtonCancel":
-                    // Before a run Cancel closes the window; during one it asks the run to stop
-                    // after the current package.
-                    if (m_isAllowedToCloseOnCancel_Install && m_isAllowedToCloseOnCancel_Remove)
-                    {
-                        Close();
-                    }
-                    else
-                    {
-                        m_gridProgressButtonCancel_Do = true;
-                        PageInstall.SetInfo("CancelPrepare");
-                    }
-                    break;
                 case "InstallButtonFinish":
                 case "RemoveButtonFinish":
                     Close();
@@ -136,7 +124,8 @@ namespace Quadato.SetupManager
         }
 
         /// <summary>
-        /// During a run the window stays open; closing it asks the run to stop, like Cancel.
+        /// Cancel and closing the window end the setup before a run; during one the window stays
+        /// open and the run is asked to stop after the current package.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
@@ -144,6 +133,7 @@ namespace Quadato.SetupManager
             {
                 e.Cancel = true;
                 m_gridProgressButtonCancel_Do = true;
+                PageInstall.SetInfo("CancelPrepare");
             }
         }
 

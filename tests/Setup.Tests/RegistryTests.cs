@@ -135,8 +135,7 @@ namespace Setup.Tests
         [Fact]
         public void SavedSettingsAreReadBack()
         {
-            var settings = new LogSettings();
-            settings.Initialize(m_RegRoot, 4096, 1, m_Version);
+            LogSettings settings = Read();
             settings.LogAppend = false;
             settings.LogMsi = false;
             settings.LogSetup = true;
