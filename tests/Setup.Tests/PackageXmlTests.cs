@@ -104,7 +104,8 @@ namespace Setup.Tests
             Assert.Equal("1", data.GetData("ESS_CMDONLINEHELP"));
             Assert.Equal("as is", data.GetData("ESS_PLAIN"));
             Assert.Equal(new[] { "ESS_CMDSYSTEMROOT", "ESS_CMDDATAROOT", "ESS_CMDUSERSETTINGS", "ESS_CMDONLINEHELP", "ESS_PLAIN" }, data.GetExportedKeys());
-            Assert.Equal(string.Empty, data.GetData("ESS_CMDUSERSETTINGS", "Visibility"));
+            // A property without a Visibility attribute is hidden, as its readers take it.
+            Assert.False(Convert.ToBoolean(data.GetData("ESS_CMDUSERSETTINGS", "Visibility")));
         }
 
         [Fact]

@@ -121,7 +121,7 @@ namespace Quadato.Installer.XmlData {
                         // rejects. The exception skips all remaining exported properties.
                         int typev = Convert.ToInt32(GetAttributeValue(node, "Type"));
                         string val = node.InnerText;
-                        string visAttr = GetAttributeValue(node, "Visibility");
+                        string visAttr = node.Attributes["Visibility"]?.Value;
                         switch (typev) {
                             // Type 0 keeps the text unchanged.
                             case 0: break;
@@ -171,8 +171,8 @@ namespace Quadato.Installer.XmlData {
                                 break;
                         }
                         // Every exported property is flagged "true" so GetExportedKeys can list
-                        // it. Visibility is passed on as read, and is empty when the attribute is
-                        // absent.
+                        // it. Visibility is passed on as read; without the attribute none is
+                        // stored, and GetData gives null, which Convert.ToBoolean reads as false.
                         AddDataToDictionary(key, val, visAttr, null, "true");
                     }
                 }
