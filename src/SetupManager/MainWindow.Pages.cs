@@ -12,6 +12,9 @@ namespace Quadato.SetupManager
     /// </summary>
     public partial class MainWindow : Window
     {
+        // Whether the package chosen on the package page loaded.
+        private bool m_PackageLoaded = false;
+
         private void Page_Click(object sender, RoutedEventArgs e)
         {
             FrameworkElement source = (FrameworkElement)e.OriginalSource;
@@ -105,12 +108,21 @@ namespace Quadato.SetupManager
             switch (((FrameworkElement)e.OriginalSource).Name)
             {
                 case "SelectPackageTarget":
-                    if (m_TargetSystems.Selected >= 0)
+                    // Only the interactive install offers packages; its start fills the list itself.
+                    if (m_TargetSystems.Selected >= 0 && m_InstallMode == (int)InstallModeType.i_InstallQuadato)
                         SetApplicationSelectionComboBox();
                     break;
                 case "SelectPackagePackage":
+                    // The chosen package is loaded at once, so that its details, logos and trial
+                    // panel show while it is chosen; Next goes on only when it loaded.
+                    m_PackageLoaded = false;
                     if (PageSelectPackage.SelectPackagePackage.SelectedItem != null)
+                    {
                         m_selectedApplicationSubDir = (string)PageSelectPackage.SelectPackagePackage.SelectedItem;
+                        m_PackageLoaded = CreateProductInfoList();
+                        if (!m_PackageLoaded)
+                            PageSelectPackage.SetMessages(File.Exists(m_selectedApplicationInfoXml) ? "FileCorrupt" : "FileNotFound", m_selectedApplicationInfoXml);
+                    }
                     break;
                 case "SelectPackageGuiColorScheme":
                     GetGuiColorSchemeComboBox();
@@ -162,13 +174,10 @@ namespace Quadato.SetupManager
         {
             if (page == (int)PageIndex.SelectPackage)
             {
-                // Loads the chosen package; the system root lock it may set and the setup mode
-                // are then applied to the properties page.
-                if (!CreateProductInfoList())
-                {
-                    PageSelectPackage.SetMessages(File.Exists(m_selectedApplicationInfoXml) ? "FileCorrupt" : "FileNotFound", m_selectedApplicationInfoXml);
+                // The system root lock that the chosen package may set and the setup mode are
+                // applied to the properties page.
+                if (!m_PackageLoaded)
                     return false;
-                }
                 PageProperties.LockProperties();
                 PageProperties.SetupMode = m_SetupMode;
             }
