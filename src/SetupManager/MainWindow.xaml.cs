@@ -1045,6 +1045,8 @@ namespace Quadato.SetupManager
         private string GetFeatureStringFromList(DataInfoList dil, string additionalElement = "")
         {
             // Only selected items are important !!!
+            // The additional element goes last, into the string only: the list stays as it is.
+            List<DataInfo> items = new List<DataInfo>(dil);
             if (additionalElement.Length > 0)
             {
                 DataInfo di = new DataInfo();
@@ -1053,11 +1055,11 @@ namespace Quadato.SetupManager
                 di.Checked = true;
                 di.Enabled = true;
                 di.MaxPath = "";
-                dil.Add(di);
+                items.Add(di);
             }
 
             string lstd = "";
-            foreach (DataInfo di in dil)
+            foreach (DataInfo di in items)
             {
                 if (di.Checked)
                 {
