@@ -128,7 +128,10 @@ namespace Quadato.SetupManager
                                 // Cancel is checked only between packages, never during one, so a
                                 // package that has started always runs to completion.
                                 if (Exec_gridProgressButtonCancel())
+                                {
+                                    timer.Stop();
                                     return false;
+                                }
                             }
                             break;
                         case 12:
@@ -180,7 +183,10 @@ namespace Quadato.SetupManager
                                     m_LogSettings.LogFileWriteLine("[Modify] Modifying MsiPackage: " + pd.ProductCode + " completed");
                                     m_LogSettings.LogFileFlush();
                                     if (Exec_gridProgressButtonCancel())
+                                    {
+                                        timer.Stop();
                                         return false;
+                                    }
                                 }
                             }
                             break;
