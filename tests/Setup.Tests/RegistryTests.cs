@@ -52,6 +52,9 @@ namespace Setup.Tests
             Product("Base", "2025.0.3", "{B}");
             Product("Gui", "2025.0.3", "{C}", "11");
             Product("Test", "2023.0.9", "{D}", null);
+            // A second product of the version with the same ApplicationId.
+            Product("Copy", "2025.0.3", "{E}");
+            Version("Copy", "2025.0.3", Constants.reg_InfoPropertiesSubkey).SetValue("ApplicationId", "Base");
             Version("Base", "notes", "InstallInfo");
 
             var list = new InstalledProductList();
@@ -74,8 +77,8 @@ namespace Setup.Tests
             Assert.Equal("2024.0.1", last);
 
             list.InitVersionData("2025.0.3");
-            Assert.Equal(1u, list.CountExcept(new List<string> { "{B}" }));
-            Assert.Equal(0u, list.CountExcept(new List<string> { "{B}", "{C}" }));
+            Assert.Equal(2u, list.CountExcept(new List<string> { "{B}" }));
+            Assert.Equal(0u, list.CountExcept(new List<string> { "{B}", "{C}", "{E}" }));
         }
 
         [Fact]
@@ -104,12 +107,15 @@ namespace Setup.Tests
             RegistryKey directories = Version("Base", "2025.0.3", Constants.reg_InfoDirectoriesSubkey);
             directories.SetValue("SystemRoot", @"=C:?C:\a\b\");
             directories.SetValue("DataRootWork", @"=C:?C:\w\x\");
+            directories.SetValue("ESSDATAROOTINST", @"=C:?C:\p\q\");
 
             var data = new InstalledProductData("2025.0.3", "{B}");
 
             // SystemRoot loses its last directory, the product folder; DataRootWork is kept whole.
             Assert.Equal(@"C:\a", data.GetData("ESS_CMDSYSTEMROOT"));
             Assert.Equal(@"C:\w\x", data.GetData("ESS_CMDDATAROOTWRK"));
+            // An MSI property name is cut like the name it maps to.
+            Assert.Equal(@"C:\p", data.GetData("ESSDATAROOTINST"));
         }
     }
 

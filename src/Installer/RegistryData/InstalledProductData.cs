@@ -116,9 +116,9 @@ namespace Quadato.Installer.RegistryData
             , { "ESSCONFIGURATIONPATH", "ESSCONFIGURATIONPATH" }
         };
         /// <summary>
-        /// Values read for these keys have their last directory removed when loaded from the
-        /// Directories subkey. IsToAppendVariante reports the same keys, directly or through the
-        /// mapping, so callers can add a directory back.
+        /// Values read for these keys, directly or through the mapping (ESSSYSTEMROOT as SystemRoot),
+        /// have their last directory removed when loaded from the Directories subkey.
+        /// IsToAppendVariante reports the same keys, so callers can add a directory back.
         /// </summary>
         private string[] m_CutLastDirectory = new string[] { "SystemRoot", "DataRoot", "UserConfigurationsRoot", "StationConfigurationsRoot", "CompanyConfigurationsRoot" }; // In case of mapped values, first the SetupManagers key is evaluated and - if needed - a listed occurence is corrected
         private DataList m_DataDictionary = new DataList();
@@ -235,8 +235,8 @@ namespace Quadato.Installer.RegistryData
 
             // The 64-bit view is always used here, so entries written only to the 32-bit view are
             // not read.
-            RegistryKey registryKeyMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-            RegistryKey registryKeyProducts64 = registryKeyMachine64.OpenSubKey(Constants.reg_QuadatoKey);
+            using RegistryKey registryKeyMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
+            using RegistryKey registryKeyProducts64 = registryKeyMachine64.OpenSubKey(Constants.reg_QuadatoKey);
 
             // we expect here  registrykey HKEY_LOCAL_MACHINE\SOFTWARE\QUADATO\QUADATO W3\Version\VarianteZiel\InstallInfo\Properties
             // GUILD            'CD6E54BD-6E40-4E2F-B5F0-5B85DAC43859'
@@ -264,7 +264,7 @@ namespace Quadato.Installer.RegistryData
                 // values survive depends on where the variant matching m_Uid falls in that order.
                 foreach (string productvariante in registryKeyProducts64.GetSubKeyNames())
                 {
-                    RegistryKey propertiesKey = registryKeyMachine64.OpenSubKey(Constants.reg_QuadatoKey + "\\" + productvariante + "\\" + m_Version + "\\" + Constants.reg_InfoPropertiesSubkey);
+                    using RegistryKey propertiesKey = registryKeyMachine64.OpenSubKey(Constants.reg_QuadatoKey + "\\" + productvariante + "\\" + m_Version + "\\" + Constants.reg_InfoPropertiesSubkey);
 
                     if (propertiesKey != null) // i.e. QUADATO Platform 2.8 and less
                     {
@@ -286,7 +286,7 @@ namespace Quadato.Installer.RegistryData
                         }
                     }
 
-                    RegistryKey directoriesKey = registryKeyMachine64.OpenSubKey(Constants.reg_QuadatoKey + "\\" + productvariante + "\\" + m_Version + "\\" + Constants.reg_InfoDirectoriesSubkey);
+                    using RegistryKey directoriesKey = registryKeyMachine64.OpenSubKey(Constants.reg_QuadatoKey + "\\" + productvariante + "\\" + m_Version + "\\" + Constants.reg_InfoDirectoriesSubkey);
 
                     // we expect here  registrykey HKEY_LOCAL_MACHINE\SOFTWARE\QUADATO\QUADATO W3\Version\VarianteZiel\InstallInfo\Directories
                     // key 'BIN'                        -> value '=C:?C:\Program Files\QUADATO\QUADATO Data Portal\2.9.2.242\QUADATO Data Portal\'
@@ -327,7 +327,7 @@ namespace Quadato.Installer.RegistryData
                                 // the separator before the last directory, not the final slash.
                                 // For example, "C:\a\b\" becomes "C:\a\b", which becomes "C:\a".
                                 data = data.TrimEnd('\\');
-                                if (m_CutLastDirectory.Contains(val))
+                                if (IsToAppendVariante(val))
                                 {
                                     int idx = data.LastIndexOf('\\');
                                     if (idx >= 0)

@@ -8,7 +8,7 @@ namespace Quadato.Installer.RegistryData
 {
     /// <summary>
     /// Lists installed product versions under the product registry key, and records the
-    /// ApplicationId to ProductCode pairs for one chosen version.
+    /// ProductCode of each product key for one chosen version.
     /// </summary>
     internal class InstalledProductList
     {
@@ -133,14 +133,14 @@ namespace Quadato.Installer.RegistryData
         {
             m_Logging.Add("Start collecting data for all versions");
 
-            RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, rv);
-            RegistryKey registryKeyProducts = registryKey.OpenSubKey(Constants.reg_QuadatoKey);
+            using RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, rv);
+            using RegistryKey registryKeyProducts = registryKey.OpenSubKey(Constants.reg_QuadatoKey);
 
             if (registryKeyProducts != null)
             {
                 foreach (string productname in registryKeyProducts.GetSubKeyNames())
                 {
-                    RegistryKey registryKeyProduct = registryKeyProducts.OpenSubKey(productname);
+                    using RegistryKey registryKeyProduct = registryKeyProducts.OpenSubKey(productname);
 
                     if (registryKeyProduct != null)
                     {
@@ -162,14 +162,14 @@ namespace Quadato.Installer.RegistryData
                                     // caught list instead of the main list.
                                     if (checkall)
                                     {
-                                        RegistryKey propertiesKey = registryKeyProduct.OpenSubKey(version + "\\" + Constants.reg_InfoPropertiesSubkey); // i.e. QUADATO Platform 2.8 and less
+                                        using RegistryKey propertiesKey = registryKeyProduct.OpenSubKey(version + "\\" + Constants.reg_InfoPropertiesSubkey); // i.e. QUADATO Platform 2.8 and less
                                         appid = propertiesKey.GetValue("ApplicationId").ToString();
                                         appname = propertiesKey.GetValue("ApplicationName").ToString();
                                         apptype = propertiesKey.GetValue("ApplicationType").ToString();
                                     }
                                     else
                                     {
-                                        RegistryKey installInfoKey = registryKeyProduct.OpenSubKey(version);
+                                        using RegistryKey installInfoKey = registryKeyProduct.OpenSubKey(version);
                                     }
 
                                     if (!m_VersionList.Contains(version))
@@ -217,16 +217,16 @@ namespace Quadato.Installer.RegistryData
         }
 
         /// <summary>
-        /// Collects ApplicationId to ProductCode pairs for m_Version from the 64-bit view only.
-        /// Dictionary.Add throws if two variants report the same ApplicationId, including two that
-        /// both lack one and so use the empty string.
+        /// Collects the ProductCode of each product key for m_Version from the 64-bit view only.
+        /// The key names are unique, so variants that share an ApplicationId, or both lack one,
+        /// are each counted.
         /// </summary>
         private void InitVersion()
         {
             m_Logging.Add("Start collecting data for version " + m_Version);
 
-            RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-            RegistryKey registryKeyProducts = registryKey.OpenSubKey(Constants.reg_QuadatoKey);
+            using RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
+            using RegistryKey registryKeyProducts = registryKey.OpenSubKey(Constants.reg_QuadatoKey);
 
             // we expect here  registrykey HKEY_LOCAL_MACHINE\SOFTWARE\QUADATO\QUADATO W3\Version\VarianteZiel\InstallInfo\Properties
             // GUILD            'CD6E54BD-6E40-4E2F-B5F0-5B85DAC43859'
@@ -255,7 +255,7 @@ namespace Quadato.Installer.RegistryData
             {
                 foreach (string productname in registryKeyProducts.GetSubKeyNames())
                 {
-                    RegistryKey registryKeyProperties = registryKey.OpenSubKey(Constants.reg_QuadatoKey + "\\" + productname + "\\" + m_Version + "\\" + Constants.reg_InfoPropertiesSubkey);
+                    using RegistryKey registryKeyProperties = registryKey.OpenSubKey(Constants.reg_QuadatoKey + "\\" + productname + "\\" + m_Version + "\\" + Constants.reg_InfoPropertiesSubkey);
 
                     if (registryKeyProperties != null) // i.e. QUADATO Platform 2.8 and less
                     {
@@ -279,9 +279,8 @@ namespace Quadato.Installer.RegistryData
                             }
                         }
 
-                        // Missing ApplicationId or ProductCode values are stored as empty strings,
-                        // not skipped.
-                        m_VersionProducts.Add(appid, productuid);
+                        // A missing ProductCode value is stored as an empty string, not skipped.
+                        m_VersionProducts.Add(productname, productuid);
                     }
                 }
             }
