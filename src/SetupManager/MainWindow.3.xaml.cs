@@ -24,20 +24,20 @@ namespace Quadato.SetupManager
         private string GetUnversionedPropertyByUuid(string uuid, string pprop)
         {
             // first search in 32 bit registry
-            RegistryKey key = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot);
+            using RegistryKey key = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot);
             try
             {
                 // If the license root is missing, key is null and this throws. The catch logs it,
                 // and the search goes on in the other registry view.
                 foreach (string name in key.GetSubKeyNames())
                 {
-                    RegistryKey subkey = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot + "\\" + name + "\\InstallInfo\\Properties");
+                    using RegistryKey subkey = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot + "\\" + name + "\\InstallInfo\\Properties");
                     if (subkey != null)
                     {
                         // CompareTo is ordinal-sensitive to case, so a ProductCode that differs
-                        // only in letter case is not a match. An entry without ProductCode throws
-                        // here and ends the scan of this view.
-                        if (subkey.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                        // only in letter case is not a match. An entry without ProductCode is
+                        // passed over.
+                        if (subkey.GetValue("ProductCode")?.ToString().CompareTo(uuid) == 0)
                         {
                             // If the matching entry lacks pprop, ToString throws; the exception is
                             // logged and the 64-bit view is searched next.
@@ -52,15 +52,15 @@ namespace Quadato.SetupManager
             }
 
             // now also search in 64 bit registry
-            key = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot);
+            using RegistryKey key64 = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot);
             try
             {
-                foreach (string name in key.GetSubKeyNames())
+                foreach (string name in key64.GetSubKeyNames())
                 {
-                    RegistryKey subkey = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot + "\\" + name + "\\InstallInfo\\Properties");
+                    using RegistryKey subkey = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot + "\\" + name + "\\InstallInfo\\Properties");
                     if (subkey != null)
                     {
-                        if (subkey.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                        if (subkey.GetValue("ProductCode")?.ToString().CompareTo(uuid) == 0)
                         {
                             return subkey.GetValue(pprop).ToString();
                         }
@@ -164,7 +164,7 @@ namespace Quadato.SetupManager
                     RegistryKey subkey = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot + "\\" + name + "\\InstallInfo\\Properties");
                     if (subkey != null)
                     {
-                        if (subkey.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                        if (subkey.GetValue("ProductCode")?.ToString().CompareTo(uuid) == 0)
                         {
                             subkey = m_RegistryLMKey32.OpenSubKey(m_RegLicenseRoot + "\\" + name + "\\InstallInfo\\Directories");
                             if (subkey != null)
@@ -189,7 +189,7 @@ namespace Quadato.SetupManager
                     RegistryKey subkey = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot + "\\" + name + "\\InstallInfo\\Properties");
                     if (subkey != null)
                     {
-                        if (subkey.GetValue("ProductCode").ToString().CompareTo(uuid) == 0)
+                        if (subkey.GetValue("ProductCode")?.ToString().CompareTo(uuid) == 0)
                         {
                             subkey = m_RegistryLMKey64.OpenSubKey(m_RegLicenseRoot + "\\" + name + "\\InstallInfo\\Directories");
                             if (subkey != null)
@@ -254,11 +254,12 @@ namespace Quadato.SetupManager
                                 // check if product id is different from current one:
                                 if (productKey.GetValue("ProductCode").ToString().CompareTo(uuid) != 0)
                                 {
+                                    string used = productKey.GetValue("ProductCodesUsed").ToString();
                                     if (codes.Length > 0)
                                     {
                                         codes += ";";
                                     }
-                                    codes += productKey.GetValue("ProductCodesUsed").ToString();
+                                    codes += used;
                                 }
                             }
                         }
@@ -400,11 +401,12 @@ namespace Quadato.SetupManager
                         {
                             try
                             {
+                                string code = productKey.GetValue("ProductCode").ToString();
                                 if (codes.Length > 0)
                                 {
                                     codes += ";";
                                 }
-                                codes += productKey.GetValue("ProductCode").ToString();
+                                codes += code;
                             }
                             catch (Exception ex)
                             {
@@ -429,11 +431,12 @@ namespace Quadato.SetupManager
                             {
                                 try
                                 {
+                                    string code = productKey.GetValue("ProductCode").ToString();
                                     if (codes.Length > 0)
                                     {
                                         codes += ";";
                                     }
-                                    codes += productKey.GetValue("ProductCode").ToString();
+                                    codes += code;
                                 }
                                 catch (Exception ex)
                                 {
@@ -463,11 +466,12 @@ namespace Quadato.SetupManager
                             {
                                 try
                                 {
+                                    string code = productKey.GetValue("ProductCode").ToString();
                                     if (codes.Length > 0)
                                     {
                                         codes += ";";
                                     }
-                                    codes += productKey.GetValue("ProductCode").ToString();
+                                    codes += code;
                                 }
                                 catch (Exception ex)
                                 {

@@ -275,11 +275,12 @@ namespace Quadato.SetupManager
                     }
                     // Paths starting with a backslash (UNC or root-relative) skip the drive
                     // checks. Every other path must begin with a drive letter that is currently
-                    // mounted.
+                    // mounted; any other first character is a syntax error.
                     if (path.Substring(0, 1).CompareTo(@"\") != 0)
                     {
                         Boolean bExists = false;
-                        DriveInfo d = new DriveInfo(path.Substring(0, 1));
+                        DriveInfo d;
+                        try { d = new DriveInfo(path.Substring(0, 1)); } catch (ArgumentException) { return -2; }
                         DriveInfo[] drives = DriveInfo.GetDrives();
                         foreach (DriveInfo drive in drives)
                         {
@@ -303,10 +304,10 @@ namespace Quadato.SetupManager
                     // fail.
                     p = path;
                     // The path must be a drive letter with a colon, or start with a backslash,
-                    // followed by either a single backslash or one or more "\name" segments. Empty
-                    // segments ("\\") and the characters / : * ? < > " | inside a segment are
-                    // rejected.
-                    Regex objRegex3 = new Regex(@"^(([a-zA-Z]\:)|(\\))(\\{1}|((\\{1})[^\\]([^/:*?<>""|]*))+)$");
+                    // followed by either a single backslash or one or more "\name" segments and an
+                    // optional closing backslash. Empty segments ("\\") and the characters
+                    // / : * ? < > " | inside a segment are rejected.
+                    Regex objRegex3 = new Regex(@"^(([a-zA-Z]\:)|(\\))(\\{1}|((\\{1})[^\\/:*?<>""|]([^\\/:*?<>""|]*))+\\?)$");
                     if (!objRegex3.IsMatch(path))
                     {
                         return -2;

@@ -334,7 +334,8 @@ namespace Quadato.SetupManager
                 if (m_LIL_AllAvailableLanguages.Count == 0) {
                     m_LIL_AllAvailableLanguages.Copy (GetAvailableLanguageInfoReg (langVersion, ""));
                 }
-                m_LIL_AllSelectableLanguages.Copy (m_LIL_AllAvailableLanguages);
+                // The available list only fills in when no type 11 product gave languages.
+                if (m_LIL_AllSelectableLanguages.Count == 0) m_LIL_AllSelectableLanguages.Copy (m_LIL_AllAvailableLanguages);
                 // Clearing DataContext before refilling makes the binding show the new entries.
                 m_CBD_SelectedLanguages.Clear ( );
                 PageProperties.InstallUiLanguage.DataContext = null;
@@ -489,7 +490,7 @@ namespace Quadato.SetupManager
                     if ((object)pinfo.InstalledProductVersion != null) i = new System.Version (pinfo.InstalledProductVersion);
                     System.Version v = new System.Version (pinfo.ProductVersion);
 
-                    if (i.Revision > v.Revision) {
+                    if (i > v) {
                         pinfo.Checked = false;
                     }
                 }
@@ -702,13 +703,13 @@ namespace Quadato.SetupManager
         /// </summary>
         private string GetPropertyByUuid(string uuid,string pprop) {
             m_LogSettings.LogFileWriteLine ("GetPropertyByUuid(" + uuid+", " + pprop +")");
-            RegistryKey quadato3264 = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot);
+            using RegistryKey quadato3264 = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot);
             if (quadato3264 != null) {
                 try {
                     foreach (string eversion in quadato3264.GetSubKeyNames ( )) {
-                        RegistryKey einst = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
+                        using RegistryKey einst = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
                         foreach (string minor in einst.GetSubKeyNames ( )) {
-                            RegistryKey minsti = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties");
+                            using RegistryKey minsti = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties");
                             if (minsti != null) {
                                 if (minsti.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
                                     return minsti.GetValue (pprop).ToString ( );
@@ -721,12 +722,12 @@ namespace Quadato.SetupManager
                 }
             }
 
-            quadato3264 = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot);
+            using RegistryKey quadato64 = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot);
             try {
-                foreach (string eversion in quadato3264.GetSubKeyNames ( )) {
-                    RegistryKey einst = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
+                foreach (string eversion in quadato64.GetSubKeyNames ( )) {
+                    using RegistryKey einst = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
                     foreach (string minor in einst.GetSubKeyNames ( )) {
-                        RegistryKey minsti = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties");
+                        using RegistryKey minsti = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties");
                         if (minsti != null) {
                             if (minsti.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
                                 return minsti.GetValue (pprop).ToString ( );
@@ -745,13 +746,13 @@ namespace Quadato.SetupManager
         /// first. It returns false when no such value was found or when writing failed.
         /// </summary>
         private bool SetPropertyByUuid(string uuid,string pprop, string pval) {
-            RegistryKey quadato3264 = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot);
+            using RegistryKey quadato3264 = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot);
             if (quadato3264 != null) {
                 try {
                     foreach (string eversion in quadato3264.GetSubKeyNames ( )) {
-                        RegistryKey einst = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
+                        using RegistryKey einst = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
                         foreach (string minor in einst.GetSubKeyNames ( )) {
-                            RegistryKey minsti = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties",true );
+                            using RegistryKey minsti = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties",true );
                             if (minsti != null) {
                                 if (minsti.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
                                     if (minsti.GetValue (pprop) != null) {
@@ -767,12 +768,12 @@ namespace Quadato.SetupManager
                 }
             }
 
-            quadato3264 = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot);
+            using RegistryKey quadato64 = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot);
             try {
-                foreach (string eversion in quadato3264.GetSubKeyNames ( )) {
-                    RegistryKey einst = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
+                foreach (string eversion in quadato64.GetSubKeyNames ( )) {
+                    using RegistryKey einst = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
                     foreach (string minor in einst.GetSubKeyNames ( )) {
-                        RegistryKey minsti = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties",true );
+                        using RegistryKey minsti = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties",true );
                         if (minsti != null) {
                             if (minsti.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
                                 if (minsti.GetValue (pprop) != null) {

@@ -561,6 +561,9 @@ namespace Quadato.SetupManager
                     GuiColorScheme = regCU.GetValue("GuiColorScheme").ToString();
                 }
             }
+
+            regLM?.Close();
+            regCU?.Close();
         }
 
         /////////////////////////////////////////////////////////////////////////////
@@ -607,6 +610,8 @@ namespace Quadato.SetupManager
                     regLM.SetValue("DeactivatePathCheck", "true");
                 else
                     regLM.SetValue("DeactivatePathCheck", "false");
+
+                regLM.Close();
             }
         }
 
@@ -623,6 +628,8 @@ namespace Quadato.SetupManager
                     regCU.SetValue("GuiColorScheme", GuidColorDefaultScheme, RegistryValueKind.DWord);
                 else
                     regCU.SetValue("GuiColorScheme", GuiColorScheme, RegistryValueKind.DWord);
+
+                regCU.Close();
             }
         }
 
