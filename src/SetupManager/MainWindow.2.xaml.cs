@@ -55,7 +55,7 @@ namespace Quadato.SetupManager
 		{
 			try
 			{
-				RegistryKey rk = Registry.LocalMachine.OpenSubKey(path);
+				using RegistryKey rk = Registry.LocalMachine.OpenSubKey(path);
 				if (rk == null)
 				return "";
 				return (string)rk.GetValue(key);
@@ -202,8 +202,9 @@ namespace Quadato.SetupManager
 				{
 					case (Int64)InstallMessage.ActionData:
 						// Each ActionData message moves the bar by the step set through a Progress
-						// message of type 1; with a counting-down bar the step is negative.
-						m_ProgressInfo.Value += m_ProgressInfo.Step;
+						// message of type 1, only while that message has enabled it; with a
+						// counting-down bar the step is negative.
+						if (m_ProgressInfo.EnableActionData) m_ProgressInfo.Value += m_ProgressInfo.Step;
 						return DoEventActionData(message);
 					case (Int64)InstallMessage.ActionStart:		
 						return DoEventActionStart(message);
@@ -262,9 +263,10 @@ namespace Quadato.SetupManager
 								}
 								break;
 							case '2':
-								// Subtype 2 adds field 1 ticks, but only after a reset has set a
-								// non-zero total.
-								if (m_ProgressInfo.Maximum != 0) m_ProgressInfo.Value += Convert.ToDouble (pstr [1]);
+								// Subtype 2 moves the bar by field 1 ticks, down on a backward bar,
+								// but only after a reset has set a non-zero total.
+								if (m_ProgressInfo.Maximum != 0) m_ProgressInfo.Value += m_ProgressInfo.Up ?
+									Convert.ToDouble (pstr [1]) : (-1 * Convert.ToDouble (pstr [1]));
 								break;
 						}
 						DoEvents (message);
@@ -782,11 +784,11 @@ namespace Quadato.SetupManager
 			di.Name=GetStringResource("ID_MeasurementMm");
 			di.Feature="MM";
 			di.Checked=true;
-			// Millimetres start checked and stay checked; inches are checked only when the current
-			// measurement contains "inch", so both can be set.
+			// Millimetres start checked and are unchecked by a current measurement without "mm";
+			// inches are checked only when the current measurement contains "inch".
 			if (m_SelectedProductProperties.Measurement.CurrentValue != null)
-				if (m_SelectedProductProperties.Measurement.CurrentValue.Contains("mm"))
-					di.Checked=true;
+				if (!m_SelectedProductProperties.Measurement.CurrentValue.Contains("mm"))
+					di.Checked=false;
 			di.Enabled= true;
 			di.MaxPath="";
 			m_DIL_DataFormats.Add(di);

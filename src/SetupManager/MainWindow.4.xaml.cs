@@ -173,8 +173,8 @@ namespace Quadato.SetupManager
 
 									string myVersion = GetVersionForProductCode(product.ProductCode);   //Determine the old version
 									// The removed version is kept in productVer for comparison
-									// with 2.6.0.
-									productVer = Version.Parse(myVersion);                               //Version to numeric for comparison with version 2.6.0
+									// with 2.6.0; one that does not parse, such as "3..1", is not.
+									Version.TryParse(myVersion, out productVer);                         //Version to numeric for comparison with version 2.6.0
 									m_ProgressInfoInstall.Value = m_ProgressPackageIndex * m_ProgressStepsPerPackage;
 									m_ProgressInfo.Reset();
 									product.StatusInt = 10;     //uninstalling
@@ -468,6 +468,7 @@ namespace Quadato.SetupManager
 							{
 								m_ProgressInfoInstall.Value = m_ProgressPackageIndex * m_ProgressStepsPerPackage;
 								m_OutOfDiskSpace = false;
+								uint patchResult = 2;	// the Windows error code for a missing file
 								if (File.Exists(product.MsiFilePath))
 								{
 									m_ProgressInfo.Reset();
@@ -476,7 +477,7 @@ namespace Quadato.SetupManager
 									MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
 									// The empty product argument applies the patch to the
 									// installed products it targets.
-									MsiApplyPatch(product.MsiFilePath, "", INSTALLTYPE.INSTALLTYPE_DEFAULT, "");
+									patchResult = MsiApplyPatch(product.MsiFilePath, "", INSTALLTYPE.INSTALLTYPE_DEFAULT, "");
 									m_LogSettings.InstallEnd(product.MsiFilePath);
 								}
 								else
@@ -484,13 +485,22 @@ namespace Quadato.SetupManager
 									m_LogSettings.LogFileWriteLine("[Install] File not found: Pathname=" + product.MsiFilePath);
 									m_LogSettings.LogFileFlush();
 								}
-								// Marked installed even when the patch file was missing, because
-								// no check against Windows Installer follows.
-								product.StatusInt = 1;      //installed
-								product.Checked = false;
-								//--------------------------------------------
-								product.InstalledProductVersion = product.ProductVersion;			//required for version control
-																									//--------------------------------------------
+								// Marked installed only when the patch was applied: 0, or 3010
+								// when a restart is needed to finish it.
+								if (patchResult == 0 || patchResult == 3010)
+								{
+									product.StatusInt = 1;      //installed
+									product.Checked = false;
+									//--------------------------------------------
+									product.InstalledProductVersion = product.ProductVersion;			//required for version control
+																										//--------------------------------------------
+								}
+								else
+								{
+									m_LogSettings.LogFileWriteLine("[Install] " + Convert.ToString(patchResult) + "=MsiApplyPatch()");
+									m_LogSettings.LogFileFlush();
+									product.StatusInt = 0;      //not installed correctly
+								}
 							}
 
 							ARInstallerPackage(m_InstallUIHandler);
@@ -525,13 +535,13 @@ namespace Quadato.SetupManager
 								m_LogSettings.RemoveBegin(product.ProductCode);
 								// Packages not ending in ".msi" are treated as executables. For
 								// removal the same executable is started with no arguments, and
-								// the code waits for it to exit.
+								// the code waits for it to exit. A missing executable is only logged.
 								if (product.MsiFilePath.EndsWith(".msi"))
 								{
 									MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
 									MsiConfigureProduct(product.ProductCode, 999, INSTALLSTATE.ABSENT);
 								}
-								else
+								else if (File.Exists(product.MsiFilePath))
 								{
 									var process = new Process(); //Process --> System.Diagnostics
 									process.StartInfo.FileName = product.MsiFilePath;
@@ -545,6 +555,11 @@ namespace Quadato.SetupManager
 									process.WaitForExit(); //Wait for end of process
 
 									process.Close();
+								}
+								else
+								{
+									m_LogSettings.LogFileWriteLine("[Install] File not found: Pathname=" + product.MsiFilePath);
+									m_LogSettings.LogFileFlush();
 								}
 								m_LogSettings.RemoveEnd(product.ProductCode);
 								product.StatusInt = 0;      //not installed
@@ -671,7 +686,11 @@ namespace Quadato.SetupManager
 										process.WaitForExit(); //Wait for end of process
 										process.Close();
 									}
-								} catch{  }
+								} catch (Exception ex)
+								{
+									m_LogSettings.LogFileWriteLine("[Install] Configurator: Exception: " + ex);
+									m_LogSettings.LogFileFlush();
+								}
 
 							}
 						}

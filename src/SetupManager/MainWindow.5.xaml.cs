@@ -106,9 +106,7 @@ namespace Quadato.SetupManager
                                 }
                                 m_ProgressInfo.Reset();
                                 // StatusInt 12 marks the package while it is being changed, and 2
-                                // marks it when the call returns. The return code of
-                                // MsiConfigureProductEx is not checked, so a failed call still
-                                // ends as 2.
+                                // marks it when the call has succeeded.
                                 pd.StatusInt = 12;
                                 m_LogSettings.LogFileWriteLine("[Modify] Modifying MsiPackage: " + pd.ProductCode);
                                 m_LogSettings.LogFileWriteLine("[Modify] CmdLine: " + cmdLine);
@@ -116,9 +114,19 @@ namespace Quadato.SetupManager
                                 // The external UI handler is set again before each package, just
                                 // ahead of the configure call.
                                 MSIdll.MsiSetExternalUI(externalUI, m_MessageFilter, IntPtr.Zero);
-                                MSIdll.MsiConfigureProductEx(pd.ProductCode, 999, MSIdll.INSTALLSTATE.DEFAULT, cmdLine);
-                                // The stored language property is written after the configure
-                                // call, whatever its result.
+                                int configureResult = MSIdll.MsiConfigureProductEx(pd.ProductCode, 999, MSIdll.INSTALLSTATE.DEFAULT, cmdLine);
+                                // A failed or cancelled call (a result other than 0, or 3010 for a
+                                // restart) stops the run before the property is stored; the package
+                                // stays as it was.
+                                if (configureResult != 0 && configureResult != 3010)
+                                {
+                                    m_LogSettings.LogFileWriteLine("[Modify] " + Convert.ToString(configureResult) + "=MsiConfigureProductEx()");
+                                    m_LogSettings.LogFileFlush();
+                                    pd.StatusInt = 1;
+                                    PageInstall.SetMessage(GetStringResource("ID_ErrorInstallationIncomplete"));
+                                    timer.Stop();
+                                    return false;
+                                }
                                 SetPropertyByUuid(pd.ProductCode, "InstallLanguages", langUiId);
                                 pd.StatusInt = 2;
                                 m_LogSettings.LogFileFlush();
@@ -173,7 +181,19 @@ namespace Quadato.SetupManager
                                     m_LogSettings.LogFileWriteLine("[Modify] CmdLine: " + cmdLine);
                                     m_LogSettings.LogFileFlush();
                                     MSIdll.MsiSetExternalUI(externalUI, m_MessageFilter, IntPtr.Zero);
-                                    MSIdll.MsiConfigureProductEx(pd.ProductCode, 999, MSIdll.INSTALLSTATE.DEFAULT, cmdLine);
+                                    int configureResult = MSIdll.MsiConfigureProductEx(pd.ProductCode, 999, MSIdll.INSTALLSTATE.DEFAULT, cmdLine);
+                                    // A failed or cancelled call (a result other than 0, or 3010 for a
+                                    // restart) stops the run before the property is stored; the package
+                                    // stays as it was.
+                                    if (configureResult != 0 && configureResult != 3010)
+                                    {
+                                        m_LogSettings.LogFileWriteLine("[Modify] " + Convert.ToString(configureResult) + "=MsiConfigureProductEx()");
+                                        m_LogSettings.LogFileFlush();
+                                        pd.StatusInt = 1;
+                                        PageInstall.SetMessage(GetStringResource("ID_ErrorInstallationIncomplete"));
+                                        timer.Stop();
+                                        return false;
+                                    }
                                     // Data packages record the data type list, where language
                                     // packages record langUiId.
                                     SetPropertyByUuid(pd.ProductCode, "DataTypes", dataTypeList);
@@ -302,8 +322,7 @@ namespace Quadato.SetupManager
                 m_ProductInfoList.Clear();
                 m_PatchInfoList.Clear();
                 string key = @Constants.reg_UninstallKey + @"\" + regAppName;
-                RegistryKey regKey;
-                regKey = GetRegistryBaseLM().OpenSubKey(key);
+                using RegistryKey regKey = GetRegistryBaseLM().OpenSubKey(key);
                 if(regKey != null)
                 {
                     string ucodes = regKey.GetValue("ProductCodes").ToString();
@@ -442,13 +461,13 @@ namespace Quadato.SetupManager
                 // example "{code}+5".
                 string subkey = pdata1.ProductCode + "+" + ver.Revision.ToString();
                 // This reads the 64-bit view, unlike GetRegistryBaseLM in the first overload.
-                RegistryKey root = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-                RegistryKey unkey = root.OpenSubKey(Constants.reg_UninstallKey);
+                using RegistryKey root = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
+                using RegistryKey unkey = root.OpenSubKey(Constants.reg_UninstallKey);
                 foreach (string appString in unkey.GetSubKeyNames())
                 {
                     if (appString.Equals(subkey))
                     {
-                        RegistryKey appkey = root.OpenSubKey(Constants.reg_UninstallKey + @"\" + appString);
+                        using RegistryKey appkey = root.OpenSubKey(Constants.reg_UninstallKey + @"\" + appString);
                         pdata2.ExternalName = appkey.GetValue("DisplayName").ToString();
                         pdata2.InstalledProductVersion = appkey.GetValue("DisplayVersion").ToString();
                         pdata2.InstalledTargetSystem = pdata1.InstalledTargetSystem;

@@ -36,11 +36,10 @@ namespace Quadato.SetupManager
                 string pv = GetVersionForProductCode(m_PI_SetupManager.ProductCode);
                 if (pv.Length > 0)
                 {
-                    // new Version throws on a partial string such as "3..1", which
-                    // GetVersionForProductCode yields when VersionInfo values are missing. Nothing
-                    // here catches that exception.
-                    Version version = new Version(pv);
-                    if (m_PI_SetupManager.Version.CompareTo(version) > 0)
+                    // A partial string such as "3..1", which GetVersionForProductCode yields when
+                    // VersionInfo values are missing, does not parse and is left like an empty one.
+                    Version version;
+                    if (Version.TryParse(pv, out version) && m_PI_SetupManager.Version.CompareTo(version) > 0)
                     {
                         removeandinstall = true;
                         RemovePackage(iuihdl, m_PI_SetupManager.ProductCode);
@@ -70,8 +69,8 @@ namespace Quadato.SetupManager
                 string pv = GetVersionForProductCode(m_PI_DownloadManager.ProductCode);
                 if (pv.Length > 0)
                 {
-                    Version version = new Version(pv);
-                    if (m_PI_DownloadManager.Version.CompareTo(version) > 0)
+                    Version version;
+                    if (Version.TryParse(pv, out version) && m_PI_DownloadManager.Version.CompareTo(version) > 0)
                     {
                         removeandinstall = true;
                         RemovePackage(iuihdl, m_PI_DownloadManager.ProductCode);
@@ -174,12 +173,13 @@ namespace Quadato.SetupManager
                 // The external UI handler is registered before each msi.dll call so that progress
                 // and messages for this call reach iuihdl.
                 MSIInterop.MSIdll.MsiSetExternalUI(iuihdl, m_MessageFilter, IntPtr.Zero);
-                MSIInterop.MSIdll.MsiInstallProduct(m_PI_SetupManager.PackagePathName, "");
+                uint result = MSIInterop.MSIdll.MsiInstallProduct(m_PI_SetupManager.PackagePathName, "");
                 m_LogSettings.LogFileFlush();
                 // The msi log is appended only after the flush, so the wizard's own lines stay
-                // ahead of the msi output in the log.
+                // ahead of the msi output in the log. The last line says completed only for 0,
+                // or 3010 when a restart is needed.
                 m_LogSettings.LogAppendMsiLogFile();
-                m_LogSettings.LogFileWriteLine("[InstallInstallerPackage] Installing MsiPackage: " + m_PI_SetupManager.PackagePathName + " completed");
+                m_LogSettings.LogFileWriteLine("[InstallInstallerPackage] Installing MsiPackage: " + m_PI_SetupManager.PackagePathName + (result == 0 || result == 3010 ? " completed" : " failed: " + result));
                 m_LogSettings.LogFileFlush();
             }
 
@@ -201,10 +201,10 @@ namespace Quadato.SetupManager
                 m_LogSettings.LogFileWriteLine("[InstallDownloaderPackage] Installing MsiPackage: " + m_PI_DownloadManager.PackagePathName);
                 m_LogSettings.LogFileFlush();
                 MSIInterop.MSIdll.MsiSetExternalUI(iuihdl, m_MessageFilter, IntPtr.Zero);
-                MSIInterop.MSIdll.MsiInstallProduct(m_PI_DownloadManager.PackagePathName, "");
+                uint result = MSIInterop.MSIdll.MsiInstallProduct(m_PI_DownloadManager.PackagePathName, "");
                 m_LogSettings.LogFileFlush();
                 m_LogSettings.LogAppendMsiLogFile();
-                m_LogSettings.LogFileWriteLine("[InstallDownloaderPackage] Installing MsiPackage: " + m_PI_DownloadManager.PackagePathName + " completed");
+                m_LogSettings.LogFileWriteLine("[InstallDownloaderPackage] Installing MsiPackage: " + m_PI_DownloadManager.PackagePathName + (result == 0 || result == 3010 ? " completed" : " failed: " + result));
                 m_LogSettings.LogFileFlush();
             }
 
@@ -365,18 +365,24 @@ namespace Quadato.SetupManager
         private string CheckCoreCount(string msg)
         {
             int noOfCores = 0;
-            foreach (ManagementObject item in new ManagementObjectSearcher("Select * from Win32_Processor").Get())
+            using ManagementObjectSearcher processorSearcher = new ManagementObjectSearcher("Select * from Win32_Processor");
+            using ManagementObjectCollection processors = processorSearcher.Get();
+            foreach (ManagementObject item in processors)
             {
                 // Sums across sockets, e.g. 2 CPUs with 4 cores each log 8.
                 noOfCores += Int32.Parse(item["NumberOfCores"].ToString());
+                item.Dispose();
             }
 
             m_LogSettings.LogFileWriteLine("[Prerequisites] Physical cores: " + noOfCores.ToString());
 
             int noOfLogCores = 0;
-            foreach (ManagementObject item2 in new ManagementObjectSearcher("Select * from Win32_ComputerSystem").Get())
+            using ManagementObjectSearcher systemSearcher = new ManagementObjectSearcher("Select * from Win32_ComputerSystem");
+            using ManagementObjectCollection systems = systemSearcher.Get();
+            foreach (ManagementObject item2 in systems)
             {
                 noOfLogCores += int.Parse(item2["NumberOfLogicalProcessors"].ToString());
+                item2.Dispose();
             }
 
             if (noOfLogCores < 2)
