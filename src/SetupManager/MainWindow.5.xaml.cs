@@ -114,16 +114,10 @@ namespace Quadato.SetupManager
                                 // The external UI handler is set again before each package, just
                                 // ahead of the configure call.
                                 MSIdll.MsiSetExternalUI(externalUI, m_MessageFilter, IntPtr.Zero);
-                                int configureResult = MSIdll.MsiConfigureProductEx(pd.ProductCode, 999, MSIdll.INSTALLSTATE.DEFAULT, cmdLine);
-                                // A failed or cancelled call (a result other than 0, or 3010 for a
-                                // restart) stops the run before the property is stored; the package
-                                // stays as it was.
-                                if (configureResult != 0 && configureResult != 3010)
+                                // A failed or cancelled call stops the run before the property is
+                                // stored.
+                                if (ModifyFailed(pd, MSIdll.MsiConfigureProductEx(pd.ProductCode, 999, MSIdll.INSTALLSTATE.DEFAULT, cmdLine)))
                                 {
-                                    m_LogSettings.LogFileWriteLine("[Modify] " + Convert.ToString(configureResult) + "=MsiConfigureProductEx()");
-                                    m_LogSettings.LogFileFlush();
-                                    pd.StatusInt = 1;
-                                    PageInstall.SetMessage(GetStringResource("ID_ErrorInstallationIncomplete"));
                                     timer.Stop();
                                     return false;
                                 }
@@ -181,16 +175,10 @@ namespace Quadato.SetupManager
                                     m_LogSettings.LogFileWriteLine("[Modify] CmdLine: " + cmdLine);
                                     m_LogSettings.LogFileFlush();
                                     MSIdll.MsiSetExternalUI(externalUI, m_MessageFilter, IntPtr.Zero);
-                                    int configureResult = MSIdll.MsiConfigureProductEx(pd.ProductCode, 999, MSIdll.INSTALLSTATE.DEFAULT, cmdLine);
-                                    // A failed or cancelled call (a result other than 0, or 3010 for a
-                                    // restart) stops the run before the property is stored; the package
-                                    // stays as it was.
-                                    if (configureResult != 0 && configureResult != 3010)
+                                    // A failed or cancelled call stops the run before the property is
+                                    // stored.
+                                    if (ModifyFailed(pd, MSIdll.MsiConfigureProductEx(pd.ProductCode, 999, MSIdll.INSTALLSTATE.DEFAULT, cmdLine)))
                                     {
-                                        m_LogSettings.LogFileWriteLine("[Modify] " + Convert.ToString(configureResult) + "=MsiConfigureProductEx()");
-                                        m_LogSettings.LogFileFlush();
-                                        pd.StatusInt = 1;
-                                        PageInstall.SetMessage(GetStringResource("ID_ErrorInstallationIncomplete"));
                                         timer.Stop();
                                         return false;
                                     }
@@ -218,6 +206,21 @@ namespace Quadato.SetupManager
             timer.Stop();
             return true;
         }
+        /// <summary>
+        /// A configure result other than 0, or 3010 for a restart, is logged and shown, and the
+        /// package stays as it was; it then returns true.
+        /// </summary>
+        bool ModifyFailed(ProductInfo pd, int configureResult)
+        {
+            if (configureResult == 0 || configureResult == 3010)
+                return false;
+            m_LogSettings.LogFileWriteLine("[Modify] " + Convert.ToString(configureResult) + "=MsiConfigureProductEx()");
+            m_LogSettings.LogFileFlush();
+            pd.StatusInt = 1;
+            PageInstall.SetMessage(GetStringResource("ID_ErrorInstallationIncomplete"));
+            return true;
+        }
+        //----------------------------------------------------------------------
         /// <summary>
         /// This keeps the comma-separated names in tocheck that FindInList finds in available, in
         /// their original order. An empty tocheck splits into one empty entry, and that entry is
