@@ -497,7 +497,7 @@ namespace Quadato.SetupManager
 								}
 								else
 								{
-									m_LogSettings.LogFileWriteLine("[Install] " + Convert.ToString(patchResult) + "=MsiApplyPatch()");
+									m_LogSettings.LogFileWriteLine("[Install] Hotfix not applied: " + Convert.ToString(patchResult));
 									m_LogSettings.LogFileFlush();
 									product.StatusInt = 0;      //not installed correctly
 								}
