@@ -303,24 +303,24 @@ namespace Quadato.SetupManager
 			// The drive is read as the text between the first pair of single quotes, and the two
 			// sizes as the first token after the second and third colons after that quote; a
 			// message in another shape throws and is reported by the caller's catch.
-			string[] s1s = m.Split(new char[]{'\''});
-			string s11 = s1s[1];
-			string[] s2s = s1s[2].Split(new char[]{':'});
-			string s21 = s2s[1];
-			s21=s21.TrimStart(new char[]{' '});
-			string s22 = s2s[2];
-			s22 = s22.TrimStart(new char[]{' '});
-			s1s=s21.Split(new char[]{' '});
-			s21=s1s[0];
-			s1s=s22.Split(new char[]{' '});
-			s22=s1s[0];
+			string[] parts = m.Split(new char[]{'\''});
+			string drive = parts[1];
+			string[] sizeParts = parts[2].Split(new char[]{':'});
+			string needed = sizeParts[1];
+			needed=needed.TrimStart(new char[]{' '});
+			string available = sizeParts[2];
+			available = available.TrimStart(new char[]{' '});
+			parts=needed.Split(new char[]{' '});
+			needed=parts[0];
+			parts=available.Split(new char[]{' '});
+			available=parts[0];
 			string text1=(string)System.Windows.Application.Current.FindResource ("ID_ErrorDiskSpaceKb");
-			string text2 = String.Format(text1, s11, s21, s22);
+			string text2 = String.Format(text1, drive, needed, available);
 			PageInstall.SetMessage(text2);
 			// Drives are kept as a ';' separated list, e.g. "C:" then "D:" gives "C:;D:".
 			if (m_OutOfDiskSpaceDriveList.Length > 0)
 				m_OutOfDiskSpaceDriveList+=";";
-			m_OutOfDiskSpaceDriveList+=s11;
+			m_OutOfDiskSpaceDriveList+=drive;
 			return 0;
 		}
 		private int DoEventActionStart(string m)
@@ -603,9 +603,9 @@ namespace Quadato.SetupManager
 			// Sources are collected first because the merged list is cleared before the
 			// dictionaries are reloaded from them; each dictionary needs a Source.
 			List<string> source = new List<string>();
-			foreach (ResourceDictionary covered in System.Windows.Application.Current.Resources.MergedDictionaries)
+			foreach (ResourceDictionary dictionary in System.Windows.Application.Current.Resources.MergedDictionaries)
 			{
-				source.Add(covered.Source.OriginalString);
+				source.Add(dictionary.Source.OriginalString);
 			}
 
 			System.Windows.Application.Current.Resources.MergedDictionaries.Clear();
@@ -756,7 +756,7 @@ namespace Quadato.SetupManager
 			m_GuiColorSchemeValues.Add(GetStringResource("ID_GuiColorSchemeValues_1"));
 			m_GuiColorSchemeValues.Add(GetStringResource("ID_GuiColorSchemeValues_2"));
 
-			int defaultScheme = m_LogSettings.GuidColorDefaultScheme;
+			int defaultScheme = m_LogSettings.GuiColorDefaultScheme;
 
 			// A stored scheme that is not a number falls back to the default scheme.
 			if(int.TryParse(m_LogSettings.GuiColorScheme, out defaultScheme))
@@ -765,7 +765,7 @@ namespace Quadato.SetupManager
 			}
 			else
 			{
-				m_GuiColorSchemeValues.Selected= m_LogSettings.GuidColorDefaultScheme;
+				m_GuiColorSchemeValues.Selected= m_LogSettings.GuiColorDefaultScheme;
 			}
 		}
 		private void SetSetupModeRadioButtons()

@@ -634,12 +634,12 @@ namespace Quadato.SetupManager
 
             int iNoOfActivations = 0;               // Start with value zero.
 
-            System.Diagnostics.Process[] proc
+            System.Diagnostics.Process[] processes
                     = System.Diagnostics.Process.GetProcesses();
 
-            foreach (System.Diagnostics.Process i in proc)
+            foreach (System.Diagnostics.Process process in processes)
             {
-                if ("msiexec".Equals(i.ProcessName.ToLowerInvariant()))
+                if ("msiexec".Equals(process.ProcessName.ToLowerInvariant()))
                 {
                     ++iNoOfActivations;
                 }

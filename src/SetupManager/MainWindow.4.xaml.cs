@@ -54,14 +54,14 @@ namespace Quadato.SetupManager
 			IntPtr res = IntPtr.Zero;
 
 			//MSIExternalEvent
-			var m_InstallUIHandler = new InstallUIHandler(_OnExternalUI);
+			var installUIHandler = new InstallUIHandler(_OnExternalUI);
 
 			m_LogSettings.LogSetMsiLogging();             //[Install] Log path XOR Microsoft logging settings
 
 			// No built-in Windows Installer dialogs are shown except source resolution. All other
 			// messages go to the external handler set next, filtered by m_MessageFilter.
 			MsiSetInternalUI(INSTALLUILEVEL.INSTALLUILEVEL_NONE | INSTALLUILEVEL.INSTALLUILEVEL_SOURCERESONLY, ref res);
-			MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+			MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 
 			// Packages are handled in list order. A package removed before its reinstall advances
 			// m_ProgressPackageIndex once for the removal and again for the install.
@@ -99,7 +99,7 @@ namespace Quadato.SetupManager
 									m_ProgressInfo.Reset();
 									product.StatusInt = 10;     //uninstalling
 									m_LogSettings.RemoveBegin(product.ProductCode);
-									MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+									MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 									// INSTALLSTATE.ABSENT removes the whole product. The product
 									// is then marked not installed and left checked, so the
 									// install step below runs for it in the same pass.
@@ -121,7 +121,7 @@ namespace Quadato.SetupManager
 									m_ProgressInfo.Reset();
 									product.StatusInt = 11;     //installing
 									m_LogSettings.InstallBegin(product.MsiFilePath, product.MsiParams);
-									MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+									MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 									MsiInstallProduct(product.MsiFilePath, product.MsiParams);
 									m_LogSettings.InstallEnd(product.MsiFilePath);
 									product.StatusInt = 1;      //installed
@@ -179,7 +179,7 @@ namespace Quadato.SetupManager
 									m_ProgressInfo.Reset();
 									product.StatusInt = 10;     //uninstalling
 									m_LogSettings.RemoveBegin(product.ProductCode);
-									MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+									MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 									int res1 = MsiConfigureProduct(product.ProductCode, 999, INSTALLSTATE.ABSENT);
 									// 1618 is the Windows Installer code for another installation
 									// already in progress. Only that result is logged; other
@@ -193,7 +193,7 @@ namespace Quadato.SetupManager
 									// The consolidated GUI packages are removed after the main
 									// product so that nothing of the old version is left before
 									// the reinstall below.
-									RemoveGuiPackages(product, m_InstallUIHandler);             //QUADATO 2.6.0 remove consolidated software packages 
+									RemoveGuiPackages(product, installUIHandler);             //QUADATO 2.6.0 remove consolidated software packages 
 
 									product.StatusInt = 0;      //not installed
 									product.Checked = true;
@@ -236,11 +236,11 @@ namespace Quadato.SetupManager
 											myParams = myParams + "REMOVE=\"" + myLanguageFeaturesToRemove + "\"";
 										}
 										m_LogSettings.InstallBegin(product.MsiFilePath, myParams);
-										MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+										MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 										MsiInstallProduct(product.MsiFilePath, myParams);
 										m_LogSettings.InstallEnd(product.MsiFilePath);
 
-										InstallGuiPackages(m_InstallUIHandler);			//QUADATO 2.6.0 install consolidated software packages 
+										InstallGuiPackages(installUIHandler);			//QUADATO 2.6.0 install consolidated software packages 
 
 										//Repair QUADATO if is not fully installed--------------------------------
 									}
@@ -292,11 +292,11 @@ namespace Quadato.SetupManager
 									m_ProgressInfo.Reset();
 									product.StatusInt = 11;     //installing
 									m_LogSettings.InstallBegin(product.MsiFilePath, product.MsiParams);
-									MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+									MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 									MsiInstallProduct(product.MsiFilePath, product.MsiParams);
 									m_LogSettings.InstallEnd(product.MsiFilePath);
 
-									InstallGuiPackages(m_InstallUIHandler);			//QUADATO 2.6.0 install consolidated software packages 
+									InstallGuiPackages(installUIHandler);			//QUADATO 2.6.0 install consolidated software packages 
 
 								}
 								else
@@ -331,8 +331,8 @@ namespace Quadato.SetupManager
 							}
 							// The shared installer and downloader packages are handled after every
 							// successful platform package.
-							ARInstallerPackage(m_InstallUIHandler);
-							ARDownloaderPackage(m_InstallUIHandler);
+							ARInstallerPackage(installUIHandler);
+							ARDownloaderPackage(installUIHandler);
 							// Runs for each handled product, whether or not anything was installed
 							// in this pass.
 							CheckAndCorrectInstallXML4zhTW(product);
@@ -366,7 +366,7 @@ namespace Quadato.SetupManager
 								m_ProgressInfo.Reset();
 								product.StatusInt = 10;     //uninstalling
 								m_LogSettings.RemoveBegin(product.ProductCode);
-								MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+								MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 								int res1 = MsiConfigureProduct(product.ProductCode, 999, INSTALLSTATE.ABSENT);
 								if (res1 == 1618)
 								{
@@ -389,7 +389,7 @@ namespace Quadato.SetupManager
 									m_ProgressInfo.Reset();
 									product.StatusInt = 11;     //installing
 									m_LogSettings.InstallBegin(product.MsiFilePath, product.MsiParams);
-									MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+									MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 									MsiInstallProduct(product.MsiFilePath, product.MsiParams);
 									m_LogSettings.InstallEnd(product.MsiFilePath);
 								}
@@ -421,8 +421,8 @@ namespace Quadato.SetupManager
 									break;
 								}
 							}
-							ARInstallerPackage(m_InstallUIHandler);
-							ARDownloaderPackage(m_InstallUIHandler);
+							ARInstallerPackage(installUIHandler);
+							ARDownloaderPackage(installUIHandler);
 							CheckAndCorrectInstallXML4zhTW(product);
 							//----------------------------------------
 							++m_ProgressPackageIndex;
@@ -474,7 +474,7 @@ namespace Quadato.SetupManager
 									m_ProgressInfo.Reset();
 									product.StatusInt = 11;     //installing
 									m_LogSettings.InstallBegin(product.MsiFilePath, product.MsiParams);
-									MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+									MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 									// The empty product argument applies the patch to the
 									// installed products it targets.
 									patchResult = MsiApplyPatch(product.MsiFilePath, "", INSTALLTYPE.INSTALLTYPE_DEFAULT, "");
@@ -503,8 +503,8 @@ namespace Quadato.SetupManager
 								}
 							}
 
-							ARInstallerPackage(m_InstallUIHandler);
-							ARDownloaderPackage(m_InstallUIHandler);
+							ARInstallerPackage(installUIHandler);
+							ARDownloaderPackage(installUIHandler);
 							CheckAndCorrectInstallXML4zhTW(product);
 							++m_ProgressPackageIndex;
 							//Allow user to cancel the install process
@@ -538,7 +538,7 @@ namespace Quadato.SetupManager
 								// the code waits for it to exit. A missing executable is only logged.
 								if (product.MsiFilePath.EndsWith(".msi"))
 								{
-									MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+									MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 									MsiConfigureProduct(product.ProductCode, 999, INSTALLSTATE.ABSENT);
 								}
 								else if (File.Exists(product.MsiFilePath))
@@ -580,7 +580,7 @@ namespace Quadato.SetupManager
 									m_LogSettings.InstallBegin(product.MsiFilePath, product.MsiParams);
 									if (product.MsiFilePath.EndsWith(".msi"))
 									{
-										MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+										MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 										MsiInstallProduct(product.MsiFilePath, product.MsiParams);
 									}
 									else
@@ -629,8 +629,8 @@ namespace Quadato.SetupManager
 							//----------------------------------------
 							if (!m_ExcludeManagerInstallProductIds.Contains(product.InternalId))
 							{
-								ARInstallerPackage(m_InstallUIHandler);
-								ARDownloaderPackage(m_InstallUIHandler);
+								ARInstallerPackage(installUIHandler);
+								ARDownloaderPackage(installUIHandler);
 							}
 							CheckAndCorrectInstallXML4zhTW(product);
 							//Allow user to cancel the install process
@@ -833,11 +833,11 @@ namespace Quadato.SetupManager
 			IntPtr res = IntPtr.Zero;
 
 			//MSIExternalEvent
-			var m_InstallUIHandler = new InstallUIHandler(_OnExternalUI);
+			var installUIHandler = new InstallUIHandler(_OnExternalUI);
 
 			m_LogSettings.LogSetMsiLogging();        //[Remove] Log path XOR Microsoft logging settings
 			MsiSetInternalUI(INSTALLUILEVEL.INSTALLUILEVEL_NONE | INSTALLUILEVEL.INSTALLUILEVEL_SOURCERESONLY, ref res);
-			MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+			MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 
 			int i = 0;
 			int packageCnt = GetRemovePackageCount(productInfoList);
@@ -878,7 +878,7 @@ namespace Quadato.SetupManager
 						{
 							m_LogSettings.LogFileWriteLine("[Remove] Removing PatchCode: " + productInfoList[i].PatchCode.ToString() + " for ProductCode: " + productInfoList[i].ProductCode.ToString());
 							m_LogSettings.LogFileFlush();
-							MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+							MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 
 							// Patches are removed from their product instead of removing the
 							// product itself.
@@ -894,17 +894,17 @@ namespace Quadato.SetupManager
 							//QUADATO GUI Packages
 							if (m_InstallMode == 3 && productInfoList[i].Type == 11)
 							{
-								RemoveGuiPackages(productInfoList[i], m_InstallUIHandler);          //QUADATO 2.6.0 remove consolidated software packages 
+								RemoveGuiPackages(productInfoList[i], installUIHandler);          //QUADATO 2.6.0 remove consolidated software packages 
 							}
 							//Lifecycle GUI Packages
 							if (m_InstallMode == 5 && productInfoList[i].InternalId.CompareTo("3") == 0)
 							{
-								RemoveGuiPackages(productInfoList[i], m_InstallUIHandler);          //QUADATO 2.6.0 remove consolidated software packages 
+								RemoveGuiPackages(productInfoList[i], installUIHandler);          //QUADATO 2.6.0 remove consolidated software packages 
 							}
 							//Remove Normal Item----------------------
 							m_LogSettings.LogFileWriteLine("[Remove] Removing ProductCode: " + productInfoList[i].ProductCode.ToString());
 							m_LogSettings.LogFileFlush();
-							MsiSetExternalUI(m_InstallUIHandler, m_MessageFilter, IntPtr.Zero);
+							MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 							MsiConfigureProduct(productInfoList[i].ProductCode.ToString(), 999, INSTALLSTATE.ABSENT);
 
 							m_LogSettings.LogFileFlush();
@@ -952,8 +952,8 @@ namespace Quadato.SetupManager
 			uint nProductCount = p.CountExcept(exceptUid);
 			if (nProductCount == 0)
 			{
-				RemovePackage(m_InstallUIHandler, Quadato.Installer.Configurations.DownloadManager.sUid);		//Remove consolidated software packages	Installer download
-				RemovePackage(m_InstallUIHandler, Quadato.Installer.Configurations.SetupManager.sUid);          //Remove consolidated software packages	Installer setup manager
+				RemovePackage(installUIHandler, Quadato.Installer.Configurations.DownloadManager.sUid);		//Remove consolidated software packages	Installer download
+				RemovePackage(installUIHandler, Quadato.Installer.Configurations.SetupManager.sUid);          //Remove consolidated software packages	Installer setup manager
 			}
 			
 			//----------------------------------------

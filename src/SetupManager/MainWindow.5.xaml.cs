@@ -31,12 +31,12 @@ namespace Quadato.SetupManager
             string dataTypesAdd = GetDataFeaturesToAdd(m_DIL_DataTypes, m_DataInfoModify);
             string dataTypesRemove = GetDataFeaturesToRemove(m_DIL_DataTypes, m_DataInfoModify);
             // update package number
-            int patchCount = GetModifyPackageCount();
+            int packageCount = GetModifyPackageCount();
             m_ProgressInfoInstall.Value = 0;
             m_ProgressStepsPerPackage = 15 * 32;
             // Each checked package gets 480 progress steps (15 * 32), so three packages give a
             // maximum of 1440. The bar is forced to this full value once the loop ends.
-            m_ProgressInfoInstall.Maximum = patchCount * m_ProgressStepsPerPackage;
+            m_ProgressInfoInstall.Maximum = packageCount * m_ProgressStepsPerPackage;
             m_ProgressPackageIndex = 0;
             // The progress handler reads these counters on each timer tick, so they must be reset
             // before the timer starts.
@@ -202,7 +202,7 @@ namespace Quadato.SetupManager
                 }
             }
             // update progress bar
-            m_ProgressInfoInstall.Value = patchCount * m_ProgressStepsPerPackage;
+            m_ProgressInfoInstall.Value = packageCount * m_ProgressStepsPerPackage;
             timer.Stop();
             return true;
         }
@@ -228,30 +228,30 @@ namespace Quadato.SetupManager
         /// </summary>
         string GetAvailableFeatures(string available, string tocheck)
         {
-            string emptyList = "";
+            string featureList = "";
             string[] checkStrings = tocheck.Split(new char[] { ',' });
             foreach (string cs in checkStrings){
                 if (FindInList(available, cs)){
-                    if (emptyList.Length > 0) emptyList += ",";
-                    emptyList += cs;
+                    if (featureList.Length > 0) featureList += ",";
+                    featureList += cs;
                 }
             }
-            return emptyList;
+            return featureList;
         }
         //----------------------------------------------------------------------
         string GetMsiFeaturesByUuid(string code)
         {
             string features = "";
-            // Each name is read into a 256-character buffer, and defaultBuffer receives the parent
+            // Each name is read into a 256-character buffer, and parentBuffer receives the parent
             // feature, which is not used.
             StringBuilder featureBuffer = new StringBuilder(256);
-            StringBuilder defaultBuffer = new StringBuilder(256);
-            int nodeId1 = 0;
-            while(MSIdll.MsiEnumFeatures(code, nodeId1, featureBuffer, defaultBuffer) == 0)
+            StringBuilder parentBuffer = new StringBuilder(256);
+            int featureIndex = 0;
+            while(MSIdll.MsiEnumFeatures(code, featureIndex, featureBuffer, parentBuffer) == 0)
             {
                 if (features.Length > 0) features += ";";
                 features += featureBuffer.ToString();
-                nodeId1++;
+                featureIndex++;
             }
             return features;
         }
@@ -403,13 +403,13 @@ namespace Quadato.SetupManager
             return true;
         }
         //----------------------------------------------------------------------
-        bool SetProductInfoList(string codl, string vers)
+        bool SetProductInfoList(string codeList, string vers)
         {
             try
             {
                 m_ProductInfoList.Clear();
                 m_PatchInfoList.Clear();
-                string ucodes = codl.Trim(new char[]{';'});
+                string ucodes = codeList.Trim(new char[]{';'});
                 string[] uCodeArray = ucodes.Split(new char[]{';'});
                 foreach (string uuid in uCodeArray)
                 {
@@ -451,18 +451,18 @@ namespace Quadato.SetupManager
             return true;
         }
         //----------------------------------------------------------------------
-        bool SetPatchInfoList(ProductInfo pdata1, string vers)
+        bool SetPatchInfoList(ProductInfo product, string vers)
         {
             try
             {
                 m_PatchInfoList.Clear();
-                ProductInfo pdata2 = new ProductInfo();
+                ProductInfo patch = new ProductInfo();
                 // The installed version has to parse as a Version. If its revision part is
                 // missing, Revision is -1, and the key looked for ends in "+-1".
-                Version ver = new Version(pdata1.InstalledProductVersion);
+                Version ver = new Version(product.InstalledProductVersion);
                 // The patch's uninstall key is named after the product code plus the revision, for
                 // example "{code}+5".
-                string subkey = pdata1.ProductCode + "+" + ver.Revision.ToString();
+                string subkey = product.ProductCode + "+" + ver.Revision.ToString();
                 // This reads the 64-bit view, unlike GetRegistryBaseLM in the first overload.
                 using RegistryKey root = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
                 using RegistryKey unkey = root.OpenSubKey(Constants.reg_UninstallKey);
@@ -471,42 +471,42 @@ namespace Quadato.SetupManager
                     if (appString.Equals(subkey))
                     {
                         using RegistryKey appkey = root.OpenSubKey(Constants.reg_UninstallKey + @"\" + appString);
-                        pdata2.ExternalName = appkey.GetValue("DisplayName").ToString();
-                        pdata2.InstalledProductVersion = appkey.GetValue("DisplayVersion").ToString();
-                        pdata2.InstalledTargetSystem = pdata1.InstalledTargetSystem;
-                        pdata2.ProductName = pdata2.ExternalName;
-                        pdata2.ProductCode = pdata1.ProductCode;
-                        pdata2.InternalId = pdata1.InternalId;
-                        pdata2.Description = pdata1.Description;
-                        pdata2.Checked = false;
-                        pdata2.Enabled = true;
-                        pdata2.StatusInt = 1;
-                        pdata2.IsPatch = true;
-                        pdata2.PatchCode = "";
+                        patch.ExternalName = appkey.GetValue("DisplayName").ToString();
+                        patch.InstalledProductVersion = appkey.GetValue("DisplayVersion").ToString();
+                        patch.InstalledTargetSystem = product.InstalledTargetSystem;
+                        patch.ProductName = patch.ExternalName;
+                        patch.ProductCode = product.ProductCode;
+                        patch.InternalId = product.InternalId;
+                        patch.Description = product.Description;
+                        patch.Checked = false;
+                        patch.Enabled = true;
+                        patch.StatusInt = 1;
+                        patch.IsPatch = true;
+                        patch.PatchCode = "";
                         // ToString throws if UninstallString is missing, so the null test below
                         // never succeeds.
-                        pdata2.UninstallString = appkey.GetValue("UninstallString").ToString();
-                        if ((pdata2.UninstallString != null) && (pdata2.UninstallString != ""))
+                        patch.UninstallString = appkey.GetValue("UninstallString").ToString();
+                        if ((patch.UninstallString != null) && (patch.UninstallString != ""))
                         {
                             // The patch code is the first "{...}" found after MSIPATCHREMOVE=,
                             // braces included. If it is not found, PatchCode stays empty.
-                            int startPos = pdata2.UninstallString.IndexOf("MSIPATCHREMOVE=");
+                            int startPos = patch.UninstallString.IndexOf("MSIPATCHREMOVE=");
 
                             if (startPos > -1)
                             {
-                                int startPos2 = pdata2.UninstallString.IndexOf("{", startPos);
+                                int startPos2 = patch.UninstallString.IndexOf("{", startPos);
                                 if (startPos2 > -1)
                                 {
-                                    int stopPos = pdata2.UninstallString.IndexOf("}", startPos2);
+                                    int stopPos = patch.UninstallString.IndexOf("}", startPos2);
 
                                     if (stopPos > -1)
                                     {
-                                        pdata2.PatchCode = pdata2.UninstallString.Substring(startPos2, stopPos - startPos2 + 1);
+                                        patch.PatchCode = patch.UninstallString.Substring(startPos2, stopPos - startPos2 + 1);
                                     }
                                 }
                             }
                         }
-                        m_PatchInfoList.Add(pdata2);
+                        m_PatchInfoList.Add(patch);
                         // Only the first matching subkey is used.
                         break;
                     }

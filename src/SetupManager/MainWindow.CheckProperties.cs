@@ -307,8 +307,8 @@ namespace Quadato.SetupManager
                     // followed by either a single backslash or one or more "\name" segments and an
                     // optional closing backslash. Empty segments ("\\") and the characters
                     // / : * ? < > " | inside a segment are rejected.
-                    Regex objRegex3 = new Regex(@"^(([a-zA-Z]\:)|(\\))(\\{1}|((\\{1})[^\\/:*?<>""|]([^\\/:*?<>""|]*))+\\?)$");
-                    if (!objRegex3.IsMatch(path))
+                    Regex pathRegex = new Regex(@"^(([a-zA-Z]\:)|(\\))(\\{1}|((\\{1})[^\\/:*?<>""|]([^\\/:*?<>""|]*))+\\?)$");
+                    if (!pathRegex.IsMatch(path))
                     {
                         return -2;
                     }

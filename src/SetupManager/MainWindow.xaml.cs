@@ -94,64 +94,64 @@ namespace Quadato.SetupManager
         /// </summary>
         private void GetInstallerPackageInfos(string targetsystem)
         {
-            string dirname1 = m_setupRootPath + "\\" + "Setup Manager";
-            string dirname2 = m_setupRootPath + "\\" + "Download Manager";
+            string setupManagerDir = m_setupRootPath + "\\" + "Setup Manager";
+            string downloadManagerDir = m_setupRootPath + "\\" + "Download Manager";
 
-            if (System.IO.Directory.Exists(dirname1))
+            if (System.IO.Directory.Exists(setupManagerDir))
             {
                 // Load sits outside the try, so a folder without a readable setup.xml throws out
                 // of this method. Errors inside the Info loop are swallowed, and fields read
                 // before the failure are kept.
-                XDocument xdoc1 = XDocument.Load(System.IO.Path.Combine(dirname1, "setup.xml"));
+                XDocument xdoc1 = XDocument.Load(System.IO.Path.Combine(setupManagerDir, "setup.xml"));
                 try
                 {
-                    var aaa1 = from Info in xdoc1.Descendants("Settings").Descendants("ProductInfo").Descendants("Info")
+                    var infos = from Info in xdoc1.Descendants("Settings").Descendants("ProductInfo").Descendants("Info")
                                select Info;
 
-                    foreach (var aaa2 in aaa1)
+                    foreach (var info in infos)
                     {
                         // An Info element without a Name attribute throws here and ends the loop
                         // for that file.
-                        if (aaa2.Attribute("Name").Value.CompareTo("ProductCode") == 0)
+                        if (info.Attribute("Name").Value.CompareTo("ProductCode") == 0)
                         {
-                            m_PI_SetupManager.ProductCode = aaa2.Value;
+                            m_PI_SetupManager.ProductCode = info.Value;
                         }
-                        else if (aaa2.Attribute("Name").Value.CompareTo("PackageName") == 0)
+                        else if (info.Attribute("Name").Value.CompareTo("PackageName") == 0)
                         {
                             // The package path is the helper folder plus the file name, e.g.
                             // "<root>\Setup Manager\x.msi".
-                            m_PI_SetupManager.PackagePathName = dirname1 + "\\" + aaa2.Value;
+                            m_PI_SetupManager.PackagePathName = setupManagerDir + "\\" + info.Value;
                         }
-                        else if (aaa2.Attribute("Name").Value.CompareTo("ProductVersion") == 0)
+                        else if (info.Attribute("Name").Value.CompareTo("ProductVersion") == 0)
                         {
-                            m_PI_SetupManager.Version = new Version(aaa2.Value);
+                            m_PI_SetupManager.Version = new Version(info.Value);
                         }
                     }
                 }
                 catch { }
             }
 
-            if (System.IO.Directory.Exists(dirname2))
+            if (System.IO.Directory.Exists(downloadManagerDir))
             {
-                XDocument xdoc2 = XDocument.Load(System.IO.Path.Combine(dirname2, "setup.xml"));
+                XDocument xdoc2 = XDocument.Load(System.IO.Path.Combine(downloadManagerDir, "setup.xml"));
                 try
                 {
-                    var aaa1 = from Info in xdoc2.Descendants("Settings").Descendants("ProductInfo").Descendants("Info")
+                    var infos = from Info in xdoc2.Descendants("Settings").Descendants("ProductInfo").Descendants("Info")
                                select Info;
 
-                    foreach (var aaa2 in aaa1)
+                    foreach (var info in infos)
                     {
-                        if (aaa2.Attribute("Name").Value.CompareTo("ProductCode") == 0)
+                        if (info.Attribute("Name").Value.CompareTo("ProductCode") == 0)
                         {
-                            m_PI_DownloadManager.ProductCode = aaa2.Value;
+                            m_PI_DownloadManager.ProductCode = info.Value;
                         }
-                        else if (aaa2.Attribute("Name").Value.CompareTo("PackageName") == 0)
+                        else if (info.Attribute("Name").Value.CompareTo("PackageName") == 0)
                         {
-                            m_PI_DownloadManager.PackagePathName = dirname2 + "\\" + aaa2.Value;
+                            m_PI_DownloadManager.PackagePathName = downloadManagerDir + "\\" + info.Value;
                         }
-                        else if (aaa2.Attribute("Name").Value.CompareTo("ProductVersion") == 0)
+                        else if (info.Attribute("Name").Value.CompareTo("ProductVersion") == 0)
                         {
-                            m_PI_DownloadManager.Version = new Version(aaa2.Value);
+                            m_PI_DownloadManager.Version = new Version(info.Value);
                         }
                     }
                 }
@@ -586,25 +586,25 @@ namespace Quadato.SetupManager
                 {
                     foreach (string m in key.GetSubKeyNames())
                     {
-                        RegistryKey key2 = key.OpenSubKey(m);
-                        if (key2 != null)
+                        RegistryKey productKey = key.OpenSubKey(m);
+                        if (productKey != null)
                         {
-                            foreach (string v in key2.GetSubKeyNames())
+                            foreach (string v in productKey.GetSubKeyNames())
                             {
-                                RegistryKey key3 = key2.OpenSubKey(v);
-                                if (key3 != null)
+                                RegistryKey versionKey = productKey.OpenSubKey(v);
+                                if (versionKey != null)
                                 {
-                                    RegistryKey key4 = key3.OpenSubKey("InstallInfo\\Properties");
-                                    if (key4 != null)
+                                    RegistryKey propertiesKey = versionKey.OpenSubKey("InstallInfo\\Properties");
+                                    if (propertiesKey != null)
                                     {
-                                        string pc = key4.GetValue("ProductCode")?.ToString();
+                                        string pc = propertiesKey.GetValue("ProductCode")?.ToString();
                                         if (pc != null)
                                         {
                                             if (productcode.CompareTo(pc) == 0)
                                             {
                                                 // A missing property throws on ToString. The catch
                                                 // then logs it, and the result stays empty.
-                                                ret = key4.GetValue(propertyname).ToString();
+                                                ret = propertiesKey.GetValue(propertyname).ToString();
                                                 // break leaves only the inner version loop. Outer
                                                 // product keys are still scanned, so a later match
                                                 // overwrites ret.
@@ -637,32 +637,32 @@ namespace Quadato.SetupManager
                 {
                     foreach (string m in key.GetSubKeyNames())
                     {
-                        RegistryKey key2 = key.OpenSubKey(m);
-                        if (key2 != null)
+                        RegistryKey productKey = key.OpenSubKey(m);
+                        if (productKey != null)
                         {
-                            foreach (string v in key2.GetSubKeyNames())
+                            foreach (string v in productKey.GetSubKeyNames())
                             {
-                                RegistryKey key3 = key2.OpenSubKey(v);
-                                if (key3 != null)
+                                RegistryKey versionKey = productKey.OpenSubKey(v);
+                                if (versionKey != null)
                                 {
-                                    RegistryKey key4 = key3.OpenSubKey("InstallInfo\\Properties");
-                                    if (key4 != null)
+                                    RegistryKey propertiesKey = versionKey.OpenSubKey("InstallInfo\\Properties");
+                                    if (propertiesKey != null)
                                     {
-                                        string pc = key4.GetValue("ProductCode")?.ToString();
+                                        string pc = propertiesKey.GetValue("ProductCode")?.ToString();
                                         if (pc != null)
                                         {
                                             if (productcode.CompareTo(pc) == 0)
                                             {
-                                                RegistryKey key5 = key3.OpenSubKey("VersionInfo");
-                                                // A missing VersionInfo subkey makes key5 null, and
+                                                RegistryKey versionInfoKey = versionKey.OpenSubKey("VersionInfo");
+                                                // A missing VersionInfo subkey makes versionInfoKey null, and
                                                 // the resulting exception is logged by the catch
                                                 // with an empty result.
-                                                object key5value = key5.GetValue("");
+                                                object versionInfoValue = versionInfoKey.GetValue("");
 
-                                                object  major = key5.GetValue("Major");
-                                                object minor = key5.GetValue("Minor");
-                                                object type = key5.GetValue("Type");
-                                                object build = key5.GetValue("Build");
+                                                object  major = versionInfoKey.GetValue("Major");
+                                                object minor = versionInfoKey.GetValue("Minor");
+                                                object type = versionInfoKey.GetValue("Type");
+                                                object build = versionInfoKey.GetValue("Build");
 
                                                 // Missing values become empty parts, so the result
                                                 // can be "3..0." and not an empty string.
@@ -708,17 +708,17 @@ namespace Quadato.SetupManager
                         // The path is built from a fixed literal rather than m_RegQuadatoRoot, so
                         // both must name the same key for the lookup to match.
                         string path = @"Software\QUADATO\QUADATO W3\" + m + "\\" + p + @"\InstallInfo\Properties";
-                        RegistryKey key1 = GetRegistryBaseLM().OpenSubKey(path);
-                        if (key1 != null)
+                        RegistryKey propertiesKey = GetRegistryBaseLM().OpenSubKey(path);
+                        if (propertiesKey != null)
                         {
-                            object oapptyp = key1.GetValue("ApplicationType");
+                            object oapptyp = propertiesKey.GetValue("ApplicationType");
                             if (oapptyp != null)
                             {
                                 int inapptyp = Convert.ToInt32(oapptyp);
                                 if (inapptyp == apptyp)
                                 {
 
-                                    ret = key1.GetValue(valuename)?.ToString();
+                                    ret = propertiesKey.GetValue(valuename)?.ToString();
 
                                     if (ret != null)
                                     {
@@ -772,7 +772,7 @@ namespace Quadato.SetupManager
         /// </summary>
         private Dictionary<string, string> InstalledLanguageIds(ProductInfo pi, string subkey)
         {
-            Dictionary<string, string> un = new Dictionary<string, string>();
+            Dictionary<string, string> languageIds = new Dictionary<string, string>();
             try
             {
                 RegistryKey rk;
@@ -797,7 +797,7 @@ namespace Quadato.SetupManager
                     {
                         // Add throws on a null value, and the catch then returns the entries
                         // gathered so far.
-                        un.Add(m, key.GetValue(m).ToString());
+                        languageIds.Add(m, key.GetValue(m).ToString());
                     }
 
                 }
@@ -808,7 +808,7 @@ namespace Quadato.SetupManager
             }
 
 
-            return un;
+            return languageIds;
         }
 
         /// <summary>
@@ -912,18 +912,18 @@ namespace Quadato.SetupManager
                 cmdProperties += "ESS_CMDMEASUREMENT=\"" + cmdMeasurement + "\"";
             }
 
-            string cmhelpof = GetPropertyByUuid(pi.ProductCode, "OnlineHelp");
-            if (cmhelpof != null)
+            string cmdOnlineHelp = GetPropertyByUuid(pi.ProductCode, "OnlineHelp");
+            if (cmdOnlineHelp != null)
             {
                 if (cmdProperties.Length > 0) cmdProperties += " ";
-                cmdProperties += "ESS_CMDONLINEHELP=\"" + cmhelpof + "\"";
+                cmdProperties += "ESS_CMDONLINEHELP=\"" + cmdOnlineHelp + "\"";
             }
 
-            string ggcs = GetPropertyByUuid(pi.ProductCode, "GUIColorScheme");
-            if (ggcs != null)
+            string cmdGuiColorScheme = GetPropertyByUuid(pi.ProductCode, "GUIColorScheme");
+            if (cmdGuiColorScheme != null)
             {
                 if (cmdProperties.Length > 0) cmdProperties += " ";
-                cmdProperties += "ESS_GUICOLORSCHEME=\"" + ggcs + "\"";
+                cmdProperties += "ESS_GUICOLORSCHEME=\"" + cmdGuiColorScheme + "\"";
             }
 
             string dataFormats = GetPropertyByUuid(pi.ProductCode, "DataFormats");

@@ -41,10 +41,10 @@ namespace Quadato.SetupManager
                     // logged, and the main loop still runs.
                     try
                     {
-                        foreach (XElement Component3 in components) {
-                            XAttribute NAME3 = Component3.Attribute ((XName)"Name");
-                            if (NAME3 != null) {
-									if (NAME3.Value.CompareTo ("ProductSubdir") == 0) {
+                        foreach (XElement Component in components) {
+                            XAttribute NAME = Component.Attribute ((XName)"Name");
+                            if (NAME != null) {
+									if (NAME.Value.CompareTo ("ProductSubdir") == 0) {
 										componentCount++;
 									}
 							}
@@ -227,7 +227,7 @@ namespace Quadato.SetupManager
 
                                                  // This may clear IsLastVersionSelectable again when
                                                  // a visible property has no last value.
-                                                 FinlalCheckApplicationProperties ( );
+                                                 FinalCheckApplicationProperties ( );
                                             }
                                         }
                                         listCount++;
@@ -647,7 +647,7 @@ namespace Quadato.SetupManager
         /// Falls back to standard properties when any visible property has no value from an earlier
         /// installation, so that no visible field is left without a last value.
         /// </summary>
-        private void FinlalCheckApplicationProperties() {
+        private void FinalCheckApplicationProperties() {
 
             bool newDefaults = false;
 
@@ -697,22 +697,22 @@ namespace Quadato.SetupManager
 
         /// <summary>
         /// Searches the 32-bit registry view first, then the 64-bit view, under
-        /// root\version\minor\InstallInfo\Properties, and returns the first match. Any exception
+        /// root\product\version\InstallInfo\Properties, and returns the first match. Any exception
         /// inside a view, such as a missing ProductCode or property value or a missing root in the
         /// 64-bit view, ends the search in that view. When no match is found, it returns null.
         /// </summary>
         private string GetPropertyByUuid(string uuid,string pprop) {
             m_LogSettings.LogFileWriteLine ("GetPropertyByUuid(" + uuid+", " + pprop +")");
-            using RegistryKey quadato3264 = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot);
-            if (quadato3264 != null) {
+            using RegistryKey quadato32 = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot);
+            if (quadato32 != null) {
                 try {
-                    foreach (string eversion in quadato3264.GetSubKeyNames ( )) {
-                        using RegistryKey einst = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
-                        foreach (string minor in einst.GetSubKeyNames ( )) {
-                            using RegistryKey minsti = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties");
-                            if (minsti != null) {
-                                if (minsti.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
-                                    return minsti.GetValue (pprop).ToString ( );
+                    foreach (string product in quadato32.GetSubKeyNames ( )) {
+                        using RegistryKey productKey = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + product);
+                        foreach (string version in productKey.GetSubKeyNames ( )) {
+                            using RegistryKey propertiesKey = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + product+"\\" + version + "\\InstallInfo\\Properties");
+                            if (propertiesKey != null) {
+                                if (propertiesKey.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
+                                    return propertiesKey.GetValue (pprop).ToString ( );
                                 }
                             }
                         }
@@ -724,13 +724,13 @@ namespace Quadato.SetupManager
 
             using RegistryKey quadato64 = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot);
             try {
-                foreach (string eversion in quadato64.GetSubKeyNames ( )) {
-                    using RegistryKey einst = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
-                    foreach (string minor in einst.GetSubKeyNames ( )) {
-                        using RegistryKey minsti = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties");
-                        if (minsti != null) {
-                            if (minsti.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
-                                return minsti.GetValue (pprop).ToString ( );
+                foreach (string product in quadato64.GetSubKeyNames ( )) {
+                    using RegistryKey productKey = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + product);
+                    foreach (string version in productKey.GetSubKeyNames ( )) {
+                        using RegistryKey propertiesKey = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + product+"\\" + version + "\\InstallInfo\\Properties");
+                        if (propertiesKey != null) {
+                            if (propertiesKey.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
+                                return propertiesKey.GetValue (pprop).ToString ( );
                             }
                         }
                     }
@@ -746,17 +746,17 @@ namespace Quadato.SetupManager
         /// first. It returns false when no such value was found or when writing failed.
         /// </summary>
         private bool SetPropertyByUuid(string uuid,string pprop, string pval) {
-            using RegistryKey quadato3264 = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot);
-            if (quadato3264 != null) {
+            using RegistryKey quadato32 = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot);
+            if (quadato32 != null) {
                 try {
-                    foreach (string eversion in quadato3264.GetSubKeyNames ( )) {
-                        using RegistryKey einst = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
-                        foreach (string minor in einst.GetSubKeyNames ( )) {
-                            using RegistryKey minsti = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties",true );
-                            if (minsti != null) {
-                                if (minsti.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
-                                    if (minsti.GetValue (pprop) != null) {
-                                        minsti.SetValue (pprop, pval);
+                    foreach (string product in quadato32.GetSubKeyNames ( )) {
+                        using RegistryKey productKey = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + product);
+                        foreach (string version in productKey.GetSubKeyNames ( )) {
+                            using RegistryKey propertiesKey = m_RegistryLMKey32.OpenSubKey (m_RegQuadatoRoot + "\\" + product+"\\" + version + "\\InstallInfo\\Properties",true );
+                            if (propertiesKey != null) {
+                                if (propertiesKey.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
+                                    if (propertiesKey.GetValue (pprop) != null) {
+                                        propertiesKey.SetValue (pprop, pval);
                                         return true;
                                     }
                                 }
@@ -770,14 +770,14 @@ namespace Quadato.SetupManager
 
             using RegistryKey quadato64 = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot);
             try {
-                foreach (string eversion in quadato64.GetSubKeyNames ( )) {
-                    using RegistryKey einst = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion);
-                    foreach (string minor in einst.GetSubKeyNames ( )) {
-                        using RegistryKey minsti = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + eversion+"\\" + minor + "\\InstallInfo\\Properties",true );
-                        if (minsti != null) {
-                            if (minsti.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
-                                if (minsti.GetValue (pprop) != null) {
-                                    minsti.SetValue (pprop, pval);
+                foreach (string product in quadato64.GetSubKeyNames ( )) {
+                    using RegistryKey productKey = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + product);
+                    foreach (string version in productKey.GetSubKeyNames ( )) {
+                        using RegistryKey propertiesKey = m_RegistryLMKey64.OpenSubKey (m_RegQuadatoRoot + "\\" + product+"\\" + version + "\\InstallInfo\\Properties",true );
+                        if (propertiesKey != null) {
+                            if (propertiesKey.GetValue ("ProductCode").ToString ( ).CompareTo (uuid) == 0) {
+                                if (propertiesKey.GetValue (pprop) != null) {
+                                    propertiesKey.SetValue (pprop, pval);
                                     return true;
                                 }
                             }

@@ -14,20 +14,20 @@ namespace Quadato.SetupManager {
         /// LastValue keep their previous values. Every field write raises its own notification
         /// except StandardValue.
         /// </summary>
-        public void SetProperty(string name, string value, string std, string product, int typ, bool b) {
+        public void SetProperty(string name, string value, string std, string product, int typ, bool isVisible) {
             if (name.CompareTo("ESS_CMDSYSTEMROOT") == 0) {
                 m_SystemRoot.PropertyName = name;
                 m_SystemRoot.PropertyValue = value;
                 m_SystemRoot.Type = typ;
                 m_SystemRoot.StandardValue = std;
-                m_SystemRoot.IsVisible = b;
+                m_SystemRoot.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_CMDDATACFGROOT") == 0) {
                 m_AddonRoot.PropertyName = name;
                 m_AddonRoot.PropertyValue = value;
                 m_AddonRoot.Type = typ;
                 m_AddonRoot.StandardValue = std;
-                // AddonRoot is always hidden, whatever b says.
+                // AddonRoot is always hidden, whatever isVisible says.
                 m_AddonRoot.IsVisible = false;
             }
             else if (name.CompareTo("ESS_CMDDATAROOT") == 0) {
@@ -35,77 +35,77 @@ namespace Quadato.SetupManager {
                 m_DataRoot.PropertyValue = value;
                 m_DataRoot.Type = typ;
                 m_DataRoot.StandardValue = std;
-                m_DataRoot.IsVisible = b;
+                m_DataRoot.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_CMDDATAROOTWRK") == 0) {
                 m_DataRootWrk.PropertyName = name;
                 m_DataRootWrk.PropertyValue = value;
                 m_DataRootWrk.Type = typ;
                 m_DataRootWrk.StandardValue = std;
-                m_DataRootWrk.IsVisible = b;
+                m_DataRootWrk.IsVisible = isVisible;
             }
             if (name.CompareTo("ESS_CMDCOMPANYCODE") == 0) {
                 m_CustomerCode.PropertyName = name;
                 m_CustomerCode.PropertyValue = value;
                 m_CustomerCode.Type = typ;
                 m_CustomerCode.StandardValue = std;
-                m_CustomerCode.IsVisible = b;
+                m_CustomerCode.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_CMDCOMPANYSETTINGS") == 0) {
                 m_CompanySettings.PropertyName = name;
                 m_CompanySettings.PropertyValue = value;
                 m_CompanySettings.Type = typ;
                 m_CompanySettings.StandardValue = std;
-                m_CompanySettings.IsVisible = b;
+                m_CompanySettings.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_CMDSTATIONSETTINGS") == 0) {
                 m_StationSettings.PropertyName = name;
                 m_StationSettings.PropertyValue = value;
                 m_StationSettings.Type = typ;
                 m_StationSettings.StandardValue = std;
-                m_StationSettings.IsVisible = b;
+                m_StationSettings.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_CMDUSERSETTINGS") == 0) {
                 m_UserSettings.PropertyName = name;
                 m_UserSettings.PropertyValue = value;
                 m_UserSettings.Type = typ;
                 m_UserSettings.StandardValue = std;
-                m_UserSettings.IsVisible = b;
+                m_UserSettings.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_CMDMEASUREMENT") == 0) {
                 m_Measurement.PropertyName = name;
                 m_Measurement.PropertyValue = value;
                 m_Measurement.Type = typ;
                 m_Measurement.StandardValue = std;
-                m_Measurement.IsVisible = b;
+                m_Measurement.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_CMDONLINEHELP") == 0) {
                 m_OnlineHelp.PropertyName = name;
                 m_OnlineHelp.PropertyValue = value;
                 m_OnlineHelp.Type = typ;
                 m_OnlineHelp.StandardValue = std;
-                m_OnlineHelp.IsVisible = b;
+                m_OnlineHelp.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_GUICOLORSCHEME") == 0) {
                 m_GUIColorScheme.PropertyName = name;
                 m_GUIColorScheme.PropertyValue = value;
                 m_GUIColorScheme.Type = typ;
                 m_GUIColorScheme.StandardValue = std;
-                m_GUIColorScheme.IsVisible = b;
+                m_GUIColorScheme.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_CMDDATAFORMATS") == 0) {
                 m_DataFormats.PropertyName = name;
                 m_DataFormats.PropertyValue = value;
                 m_DataFormats.Type = typ;
                 m_DataFormats.StandardValue = std;
-                m_DataFormats.IsVisible = b;
+                m_DataFormats.IsVisible = isVisible;
             }
             else if (name.CompareTo("ESS_CMDINSTALLLANGUAGES") == 0) {
                 m_InstallLanguages.PropertyName = name;
                 m_InstallLanguages.PropertyValue = value;
                 m_InstallLanguages.Type = typ;
                 m_InstallLanguages.StandardValue = std;
-                m_InstallLanguages.IsVisible = b;
+                m_InstallLanguages.IsVisible = isVisible;
             }
         }
         /// <summary>

@@ -298,10 +298,10 @@ namespace Quadato.SetupManager
         /// <summary>
         /// Also stored when GuiColorScheme is empty on save.
         /// </summary>
-        private readonly int m_GuidColorDefaultScheme = 1;        // default colour scheme
-        public int GuidColorDefaultScheme
+        private readonly int m_GuiColorDefaultScheme = 1;        // default colour scheme
+        public int GuiColorDefaultScheme
         {
-            get { return m_GuidColorDefaultScheme; }
+            get { return m_GuiColorDefaultScheme; }
         }
 
         /////////////////////////////////////////////////////////////////////////////
@@ -501,7 +501,7 @@ namespace Quadato.SetupManager
             LogSetup = true;
             LogMsiMsg = false;
             DeactivatePathCheck = false;
-            GuiColorScheme = GuidColorDefaultScheme.ToString();
+            GuiColorScheme = GuiColorDefaultScheme.ToString();
 
             RegistryKey regLM = null;
             RegistryKey regCU = null;
@@ -625,7 +625,7 @@ namespace Quadato.SetupManager
                 // such as "2"; other text makes SetValue throw. An empty string stores the default
                 // 1.
                 if (GuiColorScheme == string.Empty)
-                    regCU.SetValue("GuiColorScheme", GuidColorDefaultScheme, RegistryValueKind.DWord);
+                    regCU.SetValue("GuiColorScheme", GuiColorDefaultScheme, RegistryValueKind.DWord);
                 else
                     regCU.SetValue("GuiColorScheme", GuiColorScheme, RegistryValueKind.DWord);
 

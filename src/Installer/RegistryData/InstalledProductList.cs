@@ -95,21 +95,21 @@ namespace Quadato.Installer.RegistryData
         public bool GetLastVersion(ref string version)
         {
             bool foundatall = false;
-            var versionT = new Version(version);
-            var versionABlock = new Version();
+            var versionMax = new Version(version);
+            var versionFound = new Version();
 
             foreach (string v in m_VersionList)
             {
                 Version versionV = new Version(v);
 
-                if (versionV >= versionABlock && versionV <= versionT)
+                if (versionV >= versionFound && versionV <= versionMax)
                 {
                     foundatall = true;
-                    versionABlock = versionV;
+                    versionFound = versionV;
                 }
             }
 
-            version = versionABlock.ToString();
+            version = versionFound.ToString();
 
             return foundatall;
         }

@@ -248,13 +248,13 @@ namespace Quadato.Installer.XmlData {
         /// lookup failure is swallowed. Null or empty results fall back to "c:".
         /// </summary>
         private string GetDataFromEnvlist(string env) {
-            string[] comlineargs = null;
+            string[] names = null;
             var path = null as string;
             if (env.Contains(';')) {
-                comlineargs = env.Split(';');
+                names = env.Split(';');
                 try {
-                    if (Environment.Is64BitProcess) path = Environment.GetEnvironmentVariable(comlineargs[0]);
-                    else path = Environment.GetEnvironmentVariable(comlineargs[1]);
+                    if (Environment.Is64BitProcess) path = Environment.GetEnvironmentVariable(names[0]);
+                    else path = Environment.GetEnvironmentVariable(names[1]);
                 }
                 catch { }
             } else {
