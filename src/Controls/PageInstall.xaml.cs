@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Quadato.SetupManager;
 
 namespace Quadato.Controls
 {
@@ -26,7 +27,7 @@ namespace Quadato.Controls
         /// <summary>
         /// Stored only; nothing shown here reads it.
         /// </summary>
-        int m_CurrentGuiColorScheme = 1;
+        int m_CurrentGuiColorScheme = (int)GuiColorScheme.Dark;
         public int CurrentGuiColorScheme { get { return m_CurrentGuiColorScheme; } set { m_CurrentGuiColorScheme = value; } }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -25,7 +25,7 @@ namespace Quadato.Controls
         /// Only the value 1 selects the dark scheme (white labels, light grey edit background). Any
         /// other value selects the light scheme.
         /// </summary>
-        private int                   m_CurrentGuiColorScheme = 1;
+        private int                   m_CurrentGuiColorScheme = (int)GuiColorScheme.Dark;
         private SetupMode             m_SetupMode             = SetupMode.Standard;
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Quadato.Controls
         {
             // The locked foreground and background are dark grey in both schemes. Only label and
             // edit colours differ.
-            if (m_CurrentGuiColorScheme == 1)
+            if (m_CurrentGuiColorScheme == (int)GuiColorScheme.Dark)
             {
                 m_LabelForeground  = System.Windows.Media.Brushes.White;
                 m_EditForeground   = System.Windows.Media.Brushes.Black;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Quadato.SetupManager;
 
 namespace Quadato.Controls
 {
@@ -19,7 +20,7 @@ namespace Quadato.Controls
         /// <summary>
         /// Only stored; nothing on this page reads it.
         /// </summary>
-        private int      m_CurrentGuiColorScheme = 1;
+        private int      m_CurrentGuiColorScheme = (int)GuiColorScheme.Dark;
 
         public PageRemove()
         {

@@ -7,6 +7,7 @@ using System.Windows.Markup;
 using System.Windows.Media.Effects;
 using System.Text;
 using System.IO;
+using Quadato.SetupManager;
 
 namespace Quadato.Controls
 {
@@ -20,7 +21,7 @@ namespace Quadato.Controls
         private int m_NavigatedToRegistration = 1;
         private string m_ProductName = null;
 
-        private int m_CurrentGuiColorScheme = 1;
+        private int m_CurrentGuiColorScheme = (int)GuiColorScheme.Dark;
 
         public PageSelectPackage()
         {

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.Effects;
+using Quadato.SetupManager;
 
 namespace Quadato.Controls
 {
@@ -15,7 +16,7 @@ namespace Quadato.Controls
         /// Starts at 1 and is only stored. The setter raises no change notification and does not
         /// touch the page.
         /// </summary>
-        private int m_CurrentGuiColorScheme = 1;
+        private int m_CurrentGuiColorScheme = (int)GuiColorScheme.Dark;
 
         public PageUserExperience()
         {

@@ -442,8 +442,8 @@ namespace Quadato.SetupManager
 			// selection of product variant not visible -> default Standard
 			PageSelectPackage.SelectTargetIsVisible(false);
 			// hide modify button
-			m_PageButtonControl[2].ButtonModify.IsVisible = false;
-			m_PageButtonControl[2].ButtonFinish.IsVisible = false;
+			m_PageButtonControl[(int)PageIndex.Install].ButtonModify.IsVisible = false;
+			m_PageButtonControl[(int)PageIndex.Install].ButtonFinish.IsVisible = false;
 			// then get all possible to install packages
 			int ret = SetApplicationSelectionComboBox();
 			// 0 means packages were found, -2 that the product list file is missing, -1 that it
@@ -492,8 +492,8 @@ namespace Quadato.SetupManager
 						PageSelectPackage.SelectPackageTarget.DataContext = null;
 						PageSelectPackage.SelectPackagePackage.DataContext = null;
 						PageSelectPackage.SelectPackageTrialEdu.DataContext = null;
-						m_PageButtonControl[3].ButtonFinish.IsVisible = false;
-						m_PageButtonControl[3].ButtonRemove.IsVisible = true;
+						m_PageButtonControl[(int)PageIndex.Remove].ButtonFinish.IsVisible = false;
+						m_PageButtonControl[(int)PageIndex.Remove].ButtonRemove.IsVisible = true;
 						PageRemove.ActivateExpanderData(true);
 						PageRemove.ActivateCompanyRepresentation(null, false);
 						PageRemove.RebootIsVisible(false);
@@ -529,8 +529,8 @@ namespace Quadato.SetupManager
 			PageSelectPackage.SelectPackageTarget.DataContext = null;
 			PageSelectPackage.SelectPackagePackage.DataContext = null;
 			PageSelectPackage.SelectPackageTrialEdu.DataContext = null;
-			m_PageButtonControl[3].ButtonFinish.IsVisible = false;
-			m_PageButtonControl[3].ButtonRemove.IsVisible = true;
+			m_PageButtonControl[(int)PageIndex.Remove].ButtonFinish.IsVisible = false;
+			m_PageButtonControl[(int)PageIndex.Remove].ButtonRemove.IsVisible = true;
 			PageRemove.ActivateExpanderData(true);
 			PageRemove.ActivateCompanyRepresentation(null, false);
 			PageRemove.RebootIsVisible(false);

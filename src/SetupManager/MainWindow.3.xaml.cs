@@ -249,7 +249,7 @@ namespace Quadato.SetupManager
                             string value = productKey.GetValue("ApplicationType").ToString();
                             // Convert.ToInt32 throws on non-numeric text; the inner catch then
                             // skips only this entry.
-                            if (Convert.ToInt32(value) == 10)
+                            if (Convert.ToInt32(value) == (int)ProductType.Application)
                             {
                                 // check if product id is different from current one:
                                 if (productKey.GetValue("ProductCode").ToString().CompareTo(uuid) != 0)
@@ -387,9 +387,9 @@ namespace Quadato.SetupManager
                             // If ApplicationType is missing or not a number, the exception is
                             // logged and isQUADATO stays true, so the code is still taken in the
                             // first pass.
-                            if (Convert.ToInt32(productKey.GetValue("ApplicationType").ToString()) == 11)
+                            if (Convert.ToInt32(productKey.GetValue("ApplicationType").ToString()) == (int)ProductType.Shared)
                                 isQUADATO = false; // Do not allow GUI on it's own
-                            if (Convert.ToInt32(productKey.GetValue("ApplicationType").ToString()) == 12)
+                            if (Convert.ToInt32(productKey.GetValue("ApplicationType").ToString()) == (int)ProductType.SharedData)
                                 isQUADATO = false; // Do not allow database on it's own
                         }
                         catch (Exception ex)
@@ -427,7 +427,7 @@ namespace Quadato.SetupManager
                         try
                         {
                             string value = productKey.GetValue("ApplicationType").ToString();
-                            if (Convert.ToInt32(value) == 11)
+                            if (Convert.ToInt32(value) == (int)ProductType.Shared)
                             {
                                 try
                                 {
@@ -462,7 +462,7 @@ namespace Quadato.SetupManager
                         try
                         {
                             string value = productKey.GetValue("ApplicationType").ToString();
-                            if (Convert.ToInt32(value) == 12)
+                            if (Convert.ToInt32(value) == (int)ProductType.SharedData)
                             {
                                 try
                                 {
@@ -600,7 +600,7 @@ namespace Quadato.SetupManager
             int i = 0;
             int n = 0;
 
-            if (m_SelectedProductInfo.Type == 10) // QUADATO Framework Platform
+            if (m_SelectedProductInfo.Type == (int)ProductType.Application) // QUADATO Framework Platform
                 n = 1;
             try
             {
@@ -717,7 +717,7 @@ namespace Quadato.SetupManager
 
                 switch (pi.Type)
                 { // depending on type, different commandlines
-                    case 1: // NovaPath comes with a MSI
+                    case (int)ProductType.License: // NovaPath comes with a MSI
                     {
                         string licverview = "NO";	// This is valid for Plan and Mangement (non-View) installations (NovaPath has no UI at all).
                         // InternalId "20" and "51" select a license mode; every other id keeps
@@ -762,12 +762,12 @@ namespace Quadato.SetupManager
                         break;
                     }
 
-                    case 10:    // backend product
-                    case 11:    // frontend product
-                    case 12:    // AppRuntime product
-                    case 13:    // HELP product Yet
-                    case 20:    // NovaPath product
-                    case 21:    // AutostartAccess
+                    case (int)ProductType.Application:    // backend product
+                    case (int)ProductType.Shared:    // frontend product
+                    case (int)ProductType.SharedData:    // AppRuntime product
+                    case (int)ProductType.ApplicationData:    // HELP product Yet
+                    case (int)ProductType.Addon:    // NovaPath product
+                    case (int)ProductType.Update:    // AutostartAccess
                     {
                         string systemData = GetPropertyStringFromSelectedProductProperties(pi);
                         string expUX = "";
@@ -802,7 +802,7 @@ namespace Quadato.SetupManager
                         {   // Uninstall first.
                             m_CommandLines.Add(m_CommandRemovePrefix + "msiexec /X " + pi.ProductCode + " /qb /norestart");
 
-                            if (pi.Type == 11)  // GUI to be installed?
+                            if (pi.Type == (int)ProductType.Shared)  // GUI to be installed?
                             {
                                 RemoveGuiPackages(pi, null);
                             }
@@ -814,16 +814,16 @@ namespace Quadato.SetupManager
                         ARInstallerPackage(null);
                         ARDownloaderPackage(null);
 
-                        if (pi.Type == 11)  // GUI to be installed?
+                        if (pi.Type == (int)ProductType.Shared)  // GUI to be installed?
                         {
                             InstallGuiPackages(null);
                         }
                     }
                     break;
 
-                    case 97: // ES Update Service
-                    case 98: // ES Configuration tool software update
-                    case 99: // PC Configuration software update
+                    case (int)ProductType.ExternLockAll: // ES Update Service
+                    case (int)ProductType.ExternLockSysRoot: // ES Configuration tool software update
+                    case (int)ProductType.Extern: // PC Configuration software update
                     {
                         string property = "";
                         // Each visible folder property gets the product's ExternalName appended as

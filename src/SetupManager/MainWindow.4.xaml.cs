@@ -83,13 +83,13 @@ namespace Quadato.SetupManager
 						//----------------------------------------
 						//MSI packages for uninstall and install gui (removed from setup.xml!!! 03.06.2020)
 						//----------------------------------------
-						case 1:
+						case (int)ProductType.License:
 							// Type 1 is acted on only for these four internal ids. Other type 1
 							// entries are passed over without progress or a cancel check.
-							if (product.InternalId.CompareTo(Convert.ToString(2000)) == 0 ||
-								product.InternalId.CompareTo(Convert.ToString(2001)) == 0 ||
-								product.InternalId.CompareTo(Convert.ToString(2002)) == 0 ||
-								product.InternalId.CompareTo(Convert.ToString(2003)) == 0)
+							if (product.InternalId.CompareTo(Convert.ToString((int)LicensePackageId.LicensClient)) == 0 ||
+								product.InternalId.CompareTo(Convert.ToString((int)LicensePackageId.LicenseServer)) == 0 ||
+								product.InternalId.CompareTo(Convert.ToString((int)LicensePackageId.LicenseTools)) == 0 ||
+								product.InternalId.CompareTo(Convert.ToString((int)LicensePackageId.IdentityClient)) == 0)
 							{
 								m_ProgressBaseStep = 6;
 								//-------------------------------------------
@@ -153,7 +153,7 @@ namespace Quadato.SetupManager
 						//----------------------------------------
 						//QUADATO
 						//----------------------------------------
-						case 11:
+						case (int)ProductType.Shared:
 							//----------------------------------------
 							//QUADATO old version uninstall
 							//----------------------------------------
@@ -351,10 +351,10 @@ namespace Quadato.SetupManager
 						//----------------------------------------
 						//Documentation	Animation	quadaToAPI	GuiConfig	Sensor	Pipe	Fluid	Cloud	DataPortal
 						//----------------------------------------
-						case 10:
-						case 12:
-						case 13:
-						case 20:
+						case (int)ProductType.Application:
+						case (int)ProductType.SharedData:
+						case (int)ProductType.ApplicationData:
+						case (int)ProductType.Addon:
 
 
 							// These add-on types are always removed when installed and then
@@ -440,7 +440,7 @@ namespace Quadato.SetupManager
 						//----------------------------------------
 						//QUADATO Hotfix
 						//----------------------------------------
-						case 21:
+						case (int)ProductType.Update:
 							m_ProgressBaseStep = 4;
 							// A null installed version is looked up from the base product. An
 							// empty string is kept as it is and fails the parse below.
@@ -521,9 +521,9 @@ namespace Quadato.SetupManager
 						//----------------------------------------
 						//Executable setup user package for MSI or EXE setup
 						//----------------------------------------
-						case 97:
-						case 98:
-						case 99:
+						case (int)ProductType.ExternLockAll:
+						case (int)ProductType.ExternLockSysRoot:
+						case (int)ProductType.Extern:
 							m_ProgressBaseStep = 4;
 							if (IsApplicationInstalled(product.ProductCode))
 							{
@@ -651,11 +651,11 @@ namespace Quadato.SetupManager
 					// Unchecked type 1 entries 2000 and 2003 still run the configurator. It
 					// refreshes the runtime configuration for the selected product even when
 					// nothing is installed for them.
-					if (product.Type == 1)
+					if (product.Type == (int)ProductType.License)
 					{
 						//LCGUIConfigurator execution is needed to update the QUADATO runtime for Manager-Installation of Lifecycle Center
-						if (product.InternalId.CompareTo(Convert.ToString(2000)) == 0 ||
-							product.InternalId.CompareTo(Convert.ToString(2003)) == 0)
+						if (product.InternalId.CompareTo(Convert.ToString((int)LicensePackageId.LicensClient)) == 0 ||
+							product.InternalId.CompareTo(Convert.ToString((int)LicensePackageId.IdentityClient)) == 0)
 						{
 							//----------------------------
 							String quadatoProductName = "NO";
@@ -860,13 +860,13 @@ namespace Quadato.SetupManager
 					m_CurrentPackageName = productInfoList[i].ExternalName;         //Current package name for the progress dialog
 																					//--------------------------------------------
 					m_ProgressBaseStep = 4;
-					if (productInfoList[i].Type == 11)		//QUADATO Platform remove
+					if (productInfoList[i].Type == (int)ProductType.Shared)		//QUADATO Platform remove
 						m_ProgressBaseStep = 2;
 					//Uninstall after
 					if (IsApplicationInstalled(productInfoList[i].ProductCode.ToString()))      //Check the installation again !!!
 					{
 						m_ProgressInfoInstall.Value = m_ProgressPackageIndex * m_ProgressStepsPerPackage;
-						if (productInfoList[i].Type == 11)		//QUADATO Platform remove
+						if (productInfoList[i].Type == (int)ProductType.Shared)		//QUADATO Platform remove
 						{
 							while (IsQuadatoRunning(0) != 0) ;        // wait for QUADATO
 						}
@@ -892,12 +892,12 @@ namespace Quadato.SetupManager
 						else
 						{
 							//QUADATO GUI Packages
-							if (m_InstallMode == 3 && productInfoList[i].Type == 11)
+							if (m_InstallMode == (int)InstallModeType.i_RemoveQuadato && productInfoList[i].Type == (int)ProductType.Shared)
 							{
 								RemoveGuiPackages(productInfoList[i], installUIHandler);          //QUADATO 2.6.0 remove consolidated software packages 
 							}
 							//Lifecycle GUI Packages
-							if (m_InstallMode == 5 && productInfoList[i].InternalId.CompareTo("3") == 0)
+							if (m_InstallMode == (int)InstallModeType.i_RepeatRemoveQuadato && productInfoList[i].InternalId.CompareTo("3") == 0)
 							{
 								RemoveGuiPackages(productInfoList[i], installUIHandler);          //QUADATO 2.6.0 remove consolidated software packages 
 							}
@@ -920,7 +920,7 @@ namespace Quadato.SetupManager
 						++m_ProgressPackageIndex;
 						//Allow user to cancel the remove process
 						//----------------------------------------
-						if (m_InstallMode == 3)
+						if (m_InstallMode == (int)InstallModeType.i_RemoveQuadato)
 						{
 							if (Exec_gridProgressButtonCancel())
 							{
@@ -974,9 +974,9 @@ namespace Quadato.SetupManager
 					//----------------------------------------
 					//QUADATO platform packages
 					//----------------------------------------
-					if (product.Type == 11 ||
-						product.Type == 12 ||
-						product.Type == 13)
+					if (product.Type == (int)ProductType.Shared ||
+						product.Type == (int)ProductType.SharedData ||
+						product.Type == (int)ProductType.ApplicationData)
 					//----------------------------------------
 					{
 						++nPackageCnt;

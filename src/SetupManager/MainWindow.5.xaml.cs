@@ -72,7 +72,7 @@ namespace Quadato.SetupManager
                         // Type 11 packages are changed by language: every selectable language is
                         // added or removed by its checked state, whether or not it is installed
                         // now.
-                        case 11:
+                        case (int)ProductType.Shared:
                             {
                                 availableFeatures = GetMsiFeaturesByUuid(pd.ProductCode);
                                 addFeatures = GetLanguageFeaturesToAdd();
@@ -136,10 +136,10 @@ namespace Quadato.SetupManager
                                 }
                             }
                             break;
-                        case 12:
-                        case 13:
-                        case 20:
-                        case 21:
+                        case (int)ProductType.SharedData:
+                        case (int)ProductType.ApplicationData:
+                        case (int)ProductType.Addon:
+                        case (int)ProductType.Update:
                             {
                                 // Data packages are skipped when they are not installed. For these
                                 // packages, ADDLOCAL and REMOVE are limited to features that the
@@ -366,7 +366,7 @@ namespace Quadato.SetupManager
                             pdata.StatusInt = 1;
                             // The type 10 product supplies the logos and becomes
                             // m_SelectedProductInfo. If there are several, the last one wins.
-                            if (pdata.Type == 10)
+                            if (pdata.Type == (int)ProductType.Application)
                             {
                                 // set logos for page main and gui
                                 pdata.CompanyLogo = compLogo;
@@ -609,9 +609,9 @@ namespace Quadato.SetupManager
         LanguageInfoList GetAvailableLanguageInfoReg(string ver, string lt)
         {
             LanguageInfoList languages = new LanguageInfoList();
-            string availableUiLanguages = GetPropertyForVersion("AvailableUILanguage", ver, 11);
-            string installedLanguages = GetPropertyForVersion("InstallLanguages", ver, 11);
-            string fixedUiLanguages = GetPropertyForVersion("UILanguage", ver, 11);
+            string availableUiLanguages = GetPropertyForVersion("AvailableUILanguage", ver, (int)ProductType.Shared);
+            string installedLanguages = GetPropertyForVersion("InstallLanguages", ver, (int)ProductType.Shared);
+            string fixedUiLanguages = GetPropertyForVersion("UILanguage", ver, (int)ProductType.Shared);
             if (availableUiLanguages != null)
             {
                 availableUiLanguages = availableUiLanguages.Trim(new char[] { ';' });
@@ -849,7 +849,7 @@ namespace Quadato.SetupManager
             {
                 if (pi.Checked)
                 {
-                    if (pi.Type != 1)
+                    if (pi.Type != (int)ProductType.License)
                     {
                         if (!IsApplicationInstalled(pi.ProductCode))
                         {

@@ -297,7 +297,7 @@ namespace Quadato.SetupManager
          m_PageButtonControl.Add(new PageButtonControl((int)PageType.Install, false)); // PageInstall
          // m_ShowCommandButton starts as false, so unless it is set earlier the install page
          // command button is hidden.
-         if (!m_ShowCommandButton) m_PageButtonControl[2].ButtonCommand.IsVisible = false;
+         if (!m_ShowCommandButton) m_PageButtonControl[(int)PageIndex.Install].ButtonCommand.IsVisible = false;
 
          m_PageButtonControl.Add(new PageButtonControl((int)PageType.Remove, false)); // PageRemove
          m_PageButtonControl.Add(new PageButtonControl((int)PageType.SelectVersion, false)); // PageSelectVersion
@@ -342,12 +342,12 @@ namespace Quadato.SetupManager
          PageRemove.RemoveProgressBar.DataContext = m_ProgressInfoInstall;
 
          // linking SelectPackgeGrid members Visibility 
-         PageSelectPackage.SelectPackageGrid.DataContext = m_PageButtonControl[0];
-         PageProperties.PropertiesGrid.DataContext = m_PageButtonControl[1];
-         PageInstall.InstallGrid.DataContext = m_PageButtonControl[2];
-         PageRemove.RemoveGrid.DataContext = m_PageButtonControl[3];
-         PageSelectVersion.SelectVersionGrid.DataContext = m_PageButtonControl[4];
-         PageUserExperience.UserExperienceGrid.DataContext = m_PageButtonControl[5];
+         PageSelectPackage.SelectPackageGrid.DataContext = m_PageButtonControl[(int)PageIndex.SelectPackage];
+         PageProperties.PropertiesGrid.DataContext = m_PageButtonControl[(int)PageIndex.Properties];
+         PageInstall.InstallGrid.DataContext = m_PageButtonControl[(int)PageIndex.Install];
+         PageRemove.RemoveGrid.DataContext = m_PageButtonControl[(int)PageIndex.Remove];
+         PageSelectVersion.SelectVersionGrid.DataContext = m_PageButtonControl[(int)PageIndex.SelectVersion];
+         PageUserExperience.UserExperienceGrid.DataContext = m_PageButtonControl[(int)PageIndex.UserExperience];
          PageProperties.ButtonLastVersion.DataContext = m_SelectedProductProperties;
          PageProperties.InstallUiLanguage.DataContext = m_CBD_SelectedLanguages;
          PageProperties.SetupMode = m_SetupMode;
@@ -402,7 +402,7 @@ namespace Quadato.SetupManager
          // indexing below stays valid.
          if (m_DlgPageIdxList.Count <= 0)
          {
-            m_DlgPageIdxList.Add(0);
+            m_DlgPageIdxList.Add((int)PageIndex.SelectPackage);
             m_DlgPageCurrentIdx = 0;
          }
 

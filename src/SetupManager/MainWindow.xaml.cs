@@ -296,7 +296,7 @@ namespace Quadato.SetupManager
         {
             bool isOK = true;
 
-            if (m_InstallMode != 5)
+            if (m_InstallMode != (int)InstallModeType.i_RepeatRemoveQuadato)
             {
                 PageSelectPackage.SelectPackageError.Visibility = Visibility.Collapsed;
                 string msg = "";
@@ -351,7 +351,7 @@ namespace Quadato.SetupManager
                 if (!isOK)
                 {
                     // don´ t display Next button
-                    m_PageButtonControl[0].ButtonNext.IsVisible = false;
+                    m_PageButtonControl[(int)PageIndex.SelectPackage].ButtonNext.IsVisible = false;
                 }
             }
             return isOK;
@@ -417,9 +417,9 @@ namespace Quadato.SetupManager
                     string strDescript;
                     // Modes 3 and 5 use the remove text, mode 2 uses modify, and every other mode
                     // uses install.
-                    if (m_InstallMode == 3 || m_InstallMode == 5)
+                    if (m_InstallMode == (int)InstallModeType.i_RemoveQuadato || m_InstallMode == (int)InstallModeType.i_RepeatRemoveQuadato)
                         strDescript = GetStringResource("ID_ErrorQuadatoRunningTaskRemove");
-                    else if (m_InstallMode == 2)
+                    else if (m_InstallMode == (int)InstallModeType.i_ModifyQuadato)
                         strDescript = GetStringResource("ID_ErrorQuadatoRunningTaskModify");
                     else
                         strDescript = GetStringResource("ID_ErrorQuadatoRunningTaskInstall");
@@ -433,9 +433,9 @@ namespace Quadato.SetupManager
                     {
                         if (p.MainWindowTitle.Length > 0)
                         {
-                            if (m_InstallMode == 3 || m_InstallMode == 5)
+                            if (m_InstallMode == (int)InstallModeType.i_RemoveQuadato || m_InstallMode == (int)InstallModeType.i_RepeatRemoveQuadato)
                                 strDescript = GetStringResource("ID_ErrorQuadatoRunningRemove");
-                            else if (m_InstallMode == 2)
+                            else if (m_InstallMode == (int)InstallModeType.i_ModifyQuadato)
                                 strDescript = GetStringResource("ID_ErrorQuadatoRunningModify");
                             else
                                 strDescript = GetStringResource("ID_ErrorQuadatoRunningInstall");
@@ -758,13 +758,13 @@ namespace Quadato.SetupManager
         private string GetUILanguageForVersion(string version)
         {
             // ApplicationType 11 selects the product entries searched here.
-            return GetPropertyForVersion("UILanguage", version, 11);
+            return GetPropertyForVersion("UILanguage", version, (int)ProductType.Shared);
         }
 
 
         private string GetDataTypesForVersion(string version)
         {
-            return GetPropertyForVersion("DataTypes", version, 11);
+            return GetPropertyForVersion("DataTypes", version, (int)ProductType.Shared);
         }
 
         /// <summary>
@@ -953,7 +953,7 @@ namespace Quadato.SetupManager
             }
 
             // AddonRoot applies only to product types 10 and 11.
-            if ((pi.Type == 11) || (pi.Type == 10))
+            if ((pi.Type == (int)ProductType.Shared) || (pi.Type == (int)ProductType.Application))
             {
                 if (m_SelectedProductProperties.AddonRoot.PropertyName.Length > 0)
                 {

@@ -71,13 +71,13 @@ namespace Quadato.SetupManager
                                     // real code is kept in ProductCodeBase. The duplicate check
                                     // below therefore admits at most one type 21 entry, and the
                                     // first one accepted wins.
-                                    if (pInfo.Type == 21) {
+                                    if (pInfo.Type == (int)ProductType.Update) {
                                         pInfo.ProductCodeBase = pInfo.ProductCode;
                                         pInfo.ProductCode     = "{E1000000-0000-0000-0000-000000000000}";
                                     }
                                     bool exists = ExistsProductCodeInProductInfoList (pInfo.ProductCode);
                                     if (!exists) {
-                                        if (pInfo.Type == 1) {   // license package, reset also selected license per default
+                                        if (pInfo.Type == (int)ProductType.License) {   // license package, reset also selected license per default
                                             // A Win32 license package is skipped unless a version
                                             // of it is already installed.
                                             if (pInfo.TargetSystem.Equals ("Win32") && string.IsNullOrEmpty (pInfo.InstalledProductVersion)) continue;
@@ -95,7 +95,7 @@ namespace Quadato.SetupManager
                                         // InternalId "3" has its ProductCodeBase but a different
                                         // version than BaseVersion. If no such product is listed
                                         // yet, it is accepted, so the order of components matters.
-                                        if (pInfo.Type == 21) {
+                                        if (pInfo.Type == (int)ProductType.Update) {
                                             bool known = true;
                                             foreach(ProductInfo pi in m_ProductInfoList) {
                                                 if (pi.InternalId == "3" && pi.ProductCode == pInfo.ProductCodeBase) {
@@ -107,7 +107,7 @@ namespace Quadato.SetupManager
                                             if (!known) continue;
                                         }
                                         m_ProductInfoList.Add (pInfo);
-                                        if (pInfo.Type == 10 || pInfo.Type == 20 || pInfo.Type == 21 || pInfo.Type == 97 || pInfo.Type == 98 || pInfo.Type == 99 ) {
+                                        if (pInfo.Type == (int)ProductType.Application || pInfo.Type == (int)ProductType.Addon || pInfo.Type == (int)ProductType.Update || pInfo.Type == (int)ProductType.ExternLockAll || pInfo.Type == (int)ProductType.ExternLockSysRoot || pInfo.Type == (int)ProductType.Extern ) {
                                             if (firstApp) {
                                                 m_SelectedProductInfo.Copy (pInfo);
                                             }
@@ -116,7 +116,7 @@ namespace Quadato.SetupManager
                                         // filtered by the version of the selected product. The
                                         // selected product may have been set by an earlier
                                         // package.
-                                        if (pInfo.Type == 11 || pInfo.Type == 20 || pInfo.Type == 21 || pInfo.Type == 10 ) {
+                                        if (pInfo.Type == (int)ProductType.Shared || pInfo.Type == (int)ProductType.Addon || pInfo.Type == (int)ProductType.Update || pInfo.Type == (int)ProductType.Application ) {
                                             if (updateLanguageList) {
                                                 m_LIL_AllAvailableLanguages.Copy (GetLanguageInfoXml (m_LIL_AllAvailableLanguages, compdata));
                                                 m_LIL_AllAvailableLanguages.Copy (UpdateLanguageInfoForVersion (m_LIL_AllAvailableLanguages, "UiLanguageInfo", m_SelectedProductInfo.ProductVersion));
@@ -128,7 +128,7 @@ namespace Quadato.SetupManager
                                                 PageProperties.InstallUiLanguage.DataContext = m_CBD_SelectedLanguages;
                                             }
                                         }
-                                        if (pInfo.Type == 12 || pInfo.Type == 13 || pInfo.Type == 20 || pInfo.Type == 21 || pInfo.Type == 10) {
+                                        if (pInfo.Type == (int)ProductType.SharedData || pInfo.Type == (int)ProductType.ApplicationData || pInfo.Type == (int)ProductType.Addon || pInfo.Type == (int)ProductType.Update || pInfo.Type == (int)ProductType.Application) {
                                             // Übernehme im ersten Schritt alle mitzuinstallierenden Produktdaten (Installationsvoraussetzung)
                                             try {
                                                 // DataTypes comes from an earlier installation of
@@ -191,7 +191,7 @@ namespace Quadato.SetupManager
                                             SetLicensePropertiesXml (compdata, pInfo);
                                         }
 
-                                        if (pInfo.Type == 10 || pInfo.Type == 20 || pInfo.Type == 21 || pInfo.Type == 97 || pInfo.Type == 98 || pInfo.Type == 99 ) {
+                                        if (pInfo.Type == (int)ProductType.Application || pInfo.Type == (int)ProductType.Addon || pInfo.Type == (int)ProductType.Update || pInfo.Type == (int)ProductType.ExternLockAll || pInfo.Type == (int)ProductType.ExternLockSysRoot || pInfo.Type == (int)ProductType.Extern ) {
                                             if (firstApp) {
                                                 firstApp = false;
                                                 // version starts as this package's version.
@@ -318,7 +318,7 @@ namespace Quadato.SetupManager
                     // at 0.
                     if ((object)appltypestr != null) appltype = Convert.ToInt32 (appltypestr);
 
-                    if (appltype == 11) {
+                    if (appltype == (int)ProductType.Shared) {
                         // The language version comes from the last type 11 product. It stays empty
                         // when there is none.
                         if (string.IsNullOrEmpty (pinfo.ProductVersion)) langVersion = pinfo.InstalledProductVersion;
@@ -348,7 +348,7 @@ namespace Quadato.SetupManager
                     string appltypestr = GetPropertyByUuid (pinfo.ProductCode, "ApplicationType");
                     if ((object)appltypestr != null) appltype = Convert.ToInt32 (appltypestr);
 
-                    if (appltype == 12 || appltype == 13 || appltype == 20 || appltype == 21) {
+                    if (appltype == (int)ProductType.SharedData || appltype == (int)ProductType.ApplicationData || appltype == (int)ProductType.Addon || appltype == (int)ProductType.Update) {
                         string datafeat = GetPropertyByUuid (pinfo.ProductCode, "AvailableDataTypes");
                         if ((object)datafeat != null) {
                             string tdata = GetDataTypesByUuid (pinfo.ProductCode);
@@ -453,7 +453,7 @@ namespace Quadato.SetupManager
                 // An installed license is forced on and locked when the package is newer, and it
                 // is unchecked otherwise. Both versions must parse as System.Version, or this
                 // throws.
-                if (ret.Type == 1) {
+                if (ret.Type == (int)ProductType.License) {
                     // jeweils neuere Lizenzen auswählen, bereits installierte Lizenzen deselektieren
                     System.Version vx = new System.Version (ret.InstalledProductVersion);
                     System.Version vz = new System.Version (ret.ProductVersion);
@@ -466,7 +466,7 @@ namespace Quadato.SetupManager
                 }
             } else {
                 ret.StatusInt = 0;
-                if (ret.Type == 1) {
+                if (ret.Type == (int)ProductType.License) {
                     // A license that is not installed stays checked but cannot be deselected.
                     ret.Enabled = false;
                 }
@@ -480,7 +480,7 @@ namespace Quadato.SetupManager
 
         private bool UpdateListViewForInstalledApplication() {
             foreach(ProductInfo pinfo in m_ProductInfoList ) {
-                if (pinfo.Type == 12 || pinfo.Type == 11 || pinfo.Type == 10 || pinfo.Type == 20 || pinfo.Type == 21 || pinfo.Type == 13) {
+                if (pinfo.Type == (int)ProductType.SharedData || pinfo.Type == (int)ProductType.Shared || pinfo.Type == (int)ProductType.Application || pinfo.Type == (int)ProductType.Addon || pinfo.Type == (int)ProductType.Update || pinfo.Type == (int)ProductType.ApplicationData) {
                     pinfo.Checked = true;
                     if (pinfo.ProductVersion.CompareTo(pinfo.InstalledProductVersion) == 0) {
                         pinfo.Checked = false;
