@@ -95,10 +95,9 @@ namespace Quadato.Controls
                 {
                     m_LastInfoControl = control;
                     m_LastInfoText = InstallInfoInstalling.Text;
-                    string showText = m_LastInfoText;
                     // Formatting happens even when text is null, but the result is only shown when
                     // a detail was given; otherwise the template text stays as it is.
-                    showText = string.Format(showText, text);
+                    string showText = string.Format(m_LastInfoText, text);
                     if (text != null)
                         InstallInfoInstalling.Text = showText;
                     InstallInfoInstalling.Visibility = Visibility.Visible;

@@ -138,10 +138,9 @@ namespace Quadato.Controls
                 {
                     m_LastInfoControl = control;
                     m_LastInfoText    = RemoveInfoRemoving.Text;
-                    String text_removing = m_LastInfoText;
                     // The text argument fills the template placeholder. For example, the template
                     // "Removing {0}" with the text "Addon" gives "Removing Addon".
-                    text_removing = string.Format(text_removing, text);
+                    String text_removing = string.Format(m_LastInfoText, text);
                     if (text != null)
                         RemoveInfoRemoving.Text = text_removing;
                     RemoveInfoRemoving.Visibility = Visibility.Visible;

@@ -63,9 +63,7 @@ namespace Quadato.Controls
                     // Keeps the raw template, e.g. "{0} is already installed.". With text "X", the
                     // label then shows "X is already installed.".
                     m_LastMessageText = SelectPackageMessageAllreadyInstalled.Content.ToString();
-                    string s;
-                    s = m_LastMessageText;
-                    s = string.Format(s, text);
+                    string s = string.Format(m_LastMessageText, text);
                     // With null text the label keeps its raw template, placeholder included.
                     if(text != null) SelectPackageMessageAllreadyInstalled.Content = s;
                     SelectPackageMessageAllreadyInstalled.Visibility = System.Windows.Visibility.Visible;
@@ -76,18 +74,14 @@ namespace Quadato.Controls
                 else if (control.CompareTo("FileNotFound") == 0) {
                     m_LastMessageControl = "FileNotFound";
                     m_LastMessageText = SelectPackageMessageFileNotFound.Content.ToString();
-                    string s;
-                    s = m_LastMessageText;
-                    s = string.Format(s, text);
+                    string s = string.Format(m_LastMessageText, text);
                     if (text != null) SelectPackageMessageFileNotFound.Content = s;
                     SelectPackageMessageFileNotFound.Visibility = System.Windows.Visibility.Visible;
                 }
                 else if (control.CompareTo("FileCorrupt") == 0) {
                     m_LastMessageControl = "FileCorrupt";
                     m_LastMessageText = SelectPackageMessageFileCorrupt.Content.ToString();
-                    string s;
-                    s = m_LastMessageText;
-                    s = string.Format(s, text);
+                    string s = string.Format(m_LastMessageText, text);
                     if (text != null) SelectPackageMessageFileCorrupt.Content = s;
                     SelectPackageMessageFileCorrupt.Visibility = System.Windows.Visibility.Visible;
                 }

@@ -194,7 +194,7 @@ namespace Quadato.SetupManager
 			// Windows Installer packs the message kind into the top byte of messageType and
 			// button/icon flags into the lower bytes, so only the top byte is kept before matching
 			// against InstallMessage values.
-			Int64 uMessageIdentifier = (Int64)0xFF000000 & (Int64)messageType;
+			Int64 uMessageIdentifier = 0xFF000000 & messageType;
 			m_LogSettings.LogFileWriteLineMsiMsg("[OnExternalUI] MessageType: "+Convert.ToString(uMessageIdentifier)+" Message: "+message);
 			try
 			{
@@ -412,9 +412,9 @@ namespace Quadato.SetupManager
 		private void ProcessCommandlineParameter_Lang()
 		{
 			// temporary set language from commandline
-			if (m_commandlineDict["lang"].ToString() != m_cultureInfo.Name)
+			if (m_commandlineDict["lang"] != m_cultureInfo.Name)
 			{ 
-				CultureInfo ci = new System.Globalization.CultureInfo(m_commandlineDict["lang"].ToString()); // de, en
+				CultureInfo ci = new System.Globalization.CultureInfo(m_commandlineDict["lang"]); // de, en
 				// A culture that matches m_LogMode's LCID or that Windows reports as unknown falls
 				// back to the current UI culture.
 				if(ci.LCID == m_LogMode || ci.EnglishName.Contains("Unknown"))

@@ -863,7 +863,7 @@ namespace Quadato.SetupManager
 					if (productInfoList[i].Type == (int)ProductType.Shared)		//QUADATO Platform remove
 						m_ProgressBaseStep = 2;
 					//Uninstall after
-					if (IsApplicationInstalled(productInfoList[i].ProductCode.ToString()))      //Check the installation again !!!
+					if (IsApplicationInstalled(productInfoList[i].ProductCode))      //Check the installation again !!!
 					{
 						m_ProgressInfoInstall.Value = m_ProgressPackageIndex * m_ProgressStepsPerPackage;
 						if (productInfoList[i].Type == (int)ProductType.Shared)		//QUADATO Platform remove
@@ -876,17 +876,17 @@ namespace Quadato.SetupManager
 																							   //Remove Patch Item 2.0-------------------------Start
 						if (productInfoList[i].IsPatch)                     //Remove patches 
 						{
-							m_LogSettings.LogFileWriteLine("[Remove] Removing PatchCode: " + productInfoList[i].PatchCode.ToString() + " for ProductCode: " + productInfoList[i].ProductCode.ToString());
+							m_LogSettings.LogFileWriteLine("[Remove] Removing PatchCode: " + productInfoList[i].PatchCode + " for ProductCode: " + productInfoList[i].ProductCode);
 							m_LogSettings.LogFileFlush();
 							MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
 
 							// Patches are removed from their product instead of removing the
 							// product itself.
-							MsiRemovePatches(productInfoList[i].PatchCode.ToString(), productInfoList[i].ProductCode.ToString(), INSTALLTYPE.INSTALLTYPE_SINGLE_INSTANCE, "");
+							MsiRemovePatches(productInfoList[i].PatchCode, productInfoList[i].ProductCode, INSTALLTYPE.INSTALLTYPE_SINGLE_INSTANCE, "");
 
 							m_LogSettings.LogFileFlush();
 							m_LogSettings.LogAppendMsiLogFile();
-							m_LogSettings.LogFileWriteLine("[Remove] Removing PatchCode: " + productInfoList[i].PatchCode.ToString() + " for ProductCode: " + productInfoList[i].ProductCode.ToString() + " completed");
+							m_LogSettings.LogFileWriteLine("[Remove] Removing PatchCode: " + productInfoList[i].PatchCode + " for ProductCode: " + productInfoList[i].ProductCode + " completed");
 							m_LogSettings.LogFileFlush();
 						}
 						else
@@ -902,14 +902,14 @@ namespace Quadato.SetupManager
 								RemoveGuiPackages(productInfoList[i], installUIHandler);          //QUADATO 2.6.0 remove consolidated software packages 
 							}
 							//Remove Normal Item----------------------
-							m_LogSettings.LogFileWriteLine("[Remove] Removing ProductCode: " + productInfoList[i].ProductCode.ToString());
+							m_LogSettings.LogFileWriteLine("[Remove] Removing ProductCode: " + productInfoList[i].ProductCode);
 							m_LogSettings.LogFileFlush();
 							MsiSetExternalUI(installUIHandler, m_MessageFilter, IntPtr.Zero);
-							MsiConfigureProduct(productInfoList[i].ProductCode.ToString(), 999, INSTALLSTATE.ABSENT);
+							MsiConfigureProduct(productInfoList[i].ProductCode, 999, INSTALLSTATE.ABSENT);
 
 							m_LogSettings.LogFileFlush();
 							m_LogSettings.LogAppendMsiLogFile();
-							m_LogSettings.LogFileWriteLine("[Remove] Removing ProductCode: " + productInfoList[i].ProductCode.ToString() + " completed");
+							m_LogSettings.LogFileWriteLine("[Remove] Removing ProductCode: " + productInfoList[i].ProductCode + " completed");
 							m_LogSettings.LogFileFlush();
 						}
 						// Status 4 marks a product removed in this pass, which differs from the 0

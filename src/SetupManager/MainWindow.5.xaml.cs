@@ -324,7 +324,7 @@ namespace Quadato.SetupManager
             {
                 m_ProductInfoList.Clear();
                 m_PatchInfoList.Clear();
-                string key = @Constants.reg_UninstallKey + @"\" + regAppName;
+                string key = Constants.reg_UninstallKey + @"\" + regAppName;
                 using RegistryKey regKey = GetRegistryBaseLM().OpenSubKey(key);
                 if(regKey != null)
                 {

@@ -371,8 +371,7 @@ namespace Quadato.SetupManager
                 string variableFeature = GetStringResource("ID_Data_" + dataInfo.Feature);
                 if(mode == 1) dataPropertyPath = root + @"\" + variableFeature + @"\QUADATO\";
                 else if (mode == 2) dataPropertyPath = root + @"\" + variableFeature + @"\" + m_SelectedProductProperties.CustomerCode.CurrentValue + @"\";
-                string maxDataInfoPath = "";
-                maxDataInfoPath = dataPropertyPath + dataInfo.MaxPath;
+                string maxDataInfoPath = dataPropertyPath + dataInfo.MaxPath;
                 if (maxDataInfoPath.Length > maxPath.Length) maxPath = maxDataInfoPath;
             }
             // 243 leaves room under the 260-character Windows MAX_PATH for names created below

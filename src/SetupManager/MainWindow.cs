@@ -459,7 +459,7 @@ namespace Quadato.SetupManager
             if (!start.EndsWith("\\")) { start += "\\"; }
             dlg.SelectedPath = start;
             dlg.ShowNewFolderButton = true;
-            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK) folder = dlg.SelectedPath.ToString();
+            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK) folder = dlg.SelectedPath;
          }
          catch (Exception ex)
          {
@@ -519,7 +519,7 @@ namespace Quadato.SetupManager
          {
             // Exceptions are swallowed, so a failure part way leaves the items from the end of the
             // list already changed; the result is always true.
-            int lidx = 0; lidx = m_ProductInfoList.Count - 1;
+            int lidx = m_ProductInfoList.Count - 1;
             for (; lidx >= 0; lidx--)
             {
                m_ProductInfoList[lidx].Enabled = ena;

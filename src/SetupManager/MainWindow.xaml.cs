@@ -657,8 +657,6 @@ namespace Quadato.SetupManager
                                                 // A missing VersionInfo subkey makes versionInfoKey null, and
                                                 // the resulting exception is logged by the catch
                                                 // with an empty result.
-                                                object versionInfoValue = versionInfoKey.GetValue("");
-
                                                 object  major = versionInfoKey.GetValue("Major");
                                                 object minor = versionInfoKey.GetValue("Minor");
                                                 object type = versionInfoKey.GetValue("Type");
@@ -837,9 +835,7 @@ namespace Quadato.SetupManager
         private string GetFeatureString(string cmdGuiLine, string cmdDataTypesLine, string cmdDataFormatsLine, string cmdLanguagesLine)
         {
             // feature string
-            string cmdFeatures = "";
-
-            cmdFeatures = "ESS_CMDUILANGUAGES=\"" + cmdGuiLine + "\" " +
+            string cmdFeatures = "ESS_CMDUILANGUAGES=\"" + cmdGuiLine + "\" " +
                                                     "ESS_CMDDATATYPES=\"" + cmdDataTypesLine + "\" " +
                                                     "ESS_CMDDATAFORMATS=\"" + cmdDataFormatsLine + "\" " +
                                                     "ESS_CMDINSTALLLANGUAGES=\"" + cmdLanguagesLine + "\" ";
@@ -855,7 +851,7 @@ namespace Quadato.SetupManager
             // property string
             string cmdProperties = "";
 
-            string sysroot, path;
+            string path;
 
             path = GetDirectoryByUuid(pi.ProductCode, "SystemRoot");
             if (path != null)

@@ -33,7 +33,7 @@ namespace Quadato.SetupManager
                     string version = "";
                     // This query is lazy, so the counting loop and the main loop below each walk
                     // the document again.
-                    var components = from Component in xdoc.Element ((XName) "Settings").Element ((XName)"ProductComponents").Descendants ((XName)"Component")
+                    var components = from Component in xdoc.Element ("Settings").Element ("ProductComponents").Descendants ("Component")
                                      select Component;
 
                     // The counting pass has to finish before the main loop, because the license
@@ -42,7 +42,7 @@ namespace Quadato.SetupManager
                     try
                     {
                         foreach (XElement Component in components) {
-                            XAttribute NAME = Component.Attribute ((XName)"Name");
+                            XAttribute NAME = Component.Attribute ("Name");
                             if (NAME != null) {
 									if (NAME.Value.CompareTo ("ProductSubdir") == 0) {
 										componentCount++;
@@ -58,8 +58,8 @@ namespace Quadato.SetupManager
                     // Registry and XML properties are applied only for that package.
                     bool firstApp = true;
                     foreach (XElement Component in components) {
-                        XAttribute NAME = Component.Attribute ((XName)"Name");
-                        XAttribute TYPE = Component.Attribute ((XName)"Type");
+                        XAttribute NAME = Component.Attribute ("Name");
+                        XAttribute TYPE = Component.Attribute ("Type");
                         if (NAME != null && TYPE != null) {
                             if (NAME.Value.CompareTo ("ProductSubdir") == 0) {
                                 string compdir = Path.Combine(m_setupRootPath, Component.Value);
@@ -316,7 +316,7 @@ namespace Quadato.SetupManager
                     string appltypestr = GetPropertyByUuid (pinfo.ProductCode, "ApplicationType");
                     // A non-numeric ApplicationType throws here, and a missing one leaves the type
                     // at 0.
-                    if ((object)appltypestr != null) appltype = Convert.ToInt32 (appltypestr);
+                    if (appltypestr != null) appltype = Convert.ToInt32 (appltypestr);
 
                     if (appltype == (int)ProductType.Shared) {
                         // The language version comes from the last type 11 product. It stays empty
@@ -346,11 +346,11 @@ namespace Quadato.SetupManager
                 foreach (ProductInfo pinfo in m_ProductInfoList) {
                     int appltype = 0;
                     string appltypestr = GetPropertyByUuid (pinfo.ProductCode, "ApplicationType");
-                    if ((object)appltypestr != null) appltype = Convert.ToInt32 (appltypestr);
+                    if (appltypestr != null) appltype = Convert.ToInt32 (appltypestr);
 
                     if (appltype == (int)ProductType.SharedData || appltype == (int)ProductType.ApplicationData || appltype == (int)ProductType.Addon || appltype == (int)ProductType.Update) {
                         string datafeat = GetPropertyByUuid (pinfo.ProductCode, "AvailableDataTypes");
-                        if ((object)datafeat != null) {
+                        if (datafeat != null) {
                             string tdata = GetDataTypesByUuid (pinfo.ProductCode);
                             var datafeatures = datafeat.Split (';');
                             foreach (var feat in datafeatures) {
@@ -487,7 +487,7 @@ namespace Quadato.SetupManager
                     }
 
                     System.Version i = new System.Version (0, 0, 0, 0);
-                    if ((object)pinfo.InstalledProductVersion != null) i = new System.Version (pinfo.InstalledProductVersion);
+                    if (pinfo.InstalledProductVersion != null) i = new System.Version (pinfo.InstalledProductVersion);
                     System.Version v = new System.Version (pinfo.ProductVersion);
 
                     if (i > v) {
@@ -629,17 +629,14 @@ namespace Quadato.SetupManager
                 // A missing Visibility is read as false, and any text other than true or false
                 // throws.
                 bool visi = Convert.ToBoolean(compdata.GetData(exkey, "Visibility"));
-                string sval = string.Empty;
-                int ival = 0;
-                m_SelectedProductProperties.SetProperty(exkey, sval, data, m_SelectedProductInfo.ExternalName, ival, visi);
+                m_SelectedProductProperties.SetProperty(exkey, string.Empty, data, m_SelectedProductInfo.ExternalName, 0, visi);
 
                 if (exkey.Equals("ESS_CMDDATACFGROOT")) changeCfgDir = false;
             }
             // ESS_CMDDATACFGROOT is always defined. When the package does not export it, it is set
             // empty and hidden.
             if (changeCfgDir) {
-                string sval = string.Empty;
-                m_SelectedProductProperties.SetProperty("ESS_CMDDATACFGROOT", sval, "", m_SelectedProductInfo.ExternalName, 0, false);
+                m_SelectedProductProperties.SetProperty("ESS_CMDDATACFGROOT", string.Empty, "", m_SelectedProductInfo.ExternalName, 0, false);
             }
         }
 
@@ -651,31 +648,31 @@ namespace Quadato.SetupManager
 
             bool newDefaults = false;
 
-            if (m_SelectedProductProperties.SystemRoot.IsVisible && (object)m_SelectedProductProperties.SystemRoot.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.SystemRoot.IsVisible && m_SelectedProductProperties.SystemRoot.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.DataRoot.IsVisible && (object)m_SelectedProductProperties.DataRoot.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.DataRoot.IsVisible && m_SelectedProductProperties.DataRoot.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.DataRootWrk.IsVisible && (object)m_SelectedProductProperties.DataRootWrk.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.DataRootWrk.IsVisible && m_SelectedProductProperties.DataRootWrk.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.CompanySettings.IsVisible && (object)m_SelectedProductProperties.CompanySettings.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.CompanySettings.IsVisible && m_SelectedProductProperties.CompanySettings.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.StationSettings.IsVisible && (object)m_SelectedProductProperties.StationSettings.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.StationSettings.IsVisible && m_SelectedProductProperties.StationSettings.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.UserSettings.IsVisible && (object)m_SelectedProductProperties.UserSettings.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.UserSettings.IsVisible && m_SelectedProductProperties.UserSettings.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.CustomerCode.IsVisible && (object)m_SelectedProductProperties.CustomerCode.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.CustomerCode.IsVisible && m_SelectedProductProperties.CustomerCode.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.Measurement.IsVisible && (object)m_SelectedProductProperties.Measurement.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.Measurement.IsVisible && m_SelectedProductProperties.Measurement.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.OnlineHelp.IsVisible && (object)m_SelectedProductProperties.OnlineHelp.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.OnlineHelp.IsVisible && m_SelectedProductProperties.OnlineHelp.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.GUIColorScheme.IsVisible && (object)m_SelectedProductProperties.GUIColorScheme.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.GUIColorScheme.IsVisible && m_SelectedProductProperties.GUIColorScheme.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.DataFormats.IsVisible && (object)m_SelectedProductProperties.DataFormats.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.DataFormats.IsVisible && m_SelectedProductProperties.DataFormats.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.InstallLanguages.IsVisible && (object)m_SelectedProductProperties.InstallLanguages.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.InstallLanguages.IsVisible && m_SelectedProductProperties.InstallLanguages.LastValue == null) newDefaults = true;
 
-            if (m_SelectedProductProperties.AddonRoot.IsVisible && (object)m_SelectedProductProperties.AddonRoot.LastValue == null) newDefaults = true;
+            if (m_SelectedProductProperties.AddonRoot.IsVisible && m_SelectedProductProperties.AddonRoot.LastValue == null) newDefaults = true;
 
             if (newDefaults) {
                 m_SelectedProductProperties.IsLastVersionSelectable = false;
@@ -690,9 +687,7 @@ namespace Quadato.SetupManager
                                              ProductInfo pinfo ) {
             string data = compdata.GetData ("ESS_CMDSYSTEMROOT");
             bool visi = Convert.ToBoolean(compdata.GetData("ESS_CMDSYSTEMROOT", "Visibility"));
-            string sval = string.Empty;
-            int ival = 0;
-            m_SelectedProductProperties.SetProperty("ESS_CMDSYSTEMROOT", sval, data, m_SelectedProductInfo.ExternalName, ival, visi);
+            m_SelectedProductProperties.SetProperty("ESS_CMDSYSTEMROOT", string.Empty, data, m_SelectedProductInfo.ExternalName, 0, visi);
         }
 
         /// <summary>

@@ -503,15 +503,12 @@ namespace Quadato.SetupManager
             DeactivatePathCheck = false;
             GuiColorScheme = GuiColorDefaultScheme.ToString();
 
-            RegistryKey regLM = null;
-            RegistryKey regCU = null;
-
             // maschine - flags
 
-            regLM = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(m_RegQuadatoRoot + @"\Setup");
+            RegistryKey regLM = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(m_RegQuadatoRoot + @"\Setup");
             // Either key may be absent, in which case the defaults stand. m_Version must be set by
             // Initialize first, or ToString on null throws.
-            regCU = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(m_RegQuadatoRoot + @"\" + m_Version.ToString());
+            RegistryKey regCU = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(m_RegQuadatoRoot + @"\" + m_Version.ToString());
 
             if (regLM != null)
             {
@@ -579,11 +576,10 @@ namespace Quadato.SetupManager
 
         public void LogFileSetConfig4LocalMachine()
         {
-            RegistryKey regLM = null;
             // Writing under HKEY_LOCAL_MACHINE needs administrative rights; without them
             // CreateSubKey throws. Values are written as the strings "true"/"false" because
             // LogFileGetConfig compares the text.
-            regLM = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(m_RegQuadatoRoot + @"\Setup");
+            RegistryKey regLM = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(m_RegQuadatoRoot + @"\Setup");
             if(regLM != null)
             {
                 if(LogAppend)
@@ -617,8 +613,7 @@ namespace Quadato.SetupManager
 
         public void LogFileSetConfig4CurrentUser()
         {
-            RegistryKey regCU = null;
-            regCU = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(m_RegQuadatoRoot + @"\" + m_Version.ToString());
+            RegistryKey regCU = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(m_RegQuadatoRoot + @"\" + m_Version.ToString());
             if(regCU != null)
             {
                 // The value is stored as a DWORD, so GuiColorScheme must hold an integer string

@@ -38,7 +38,7 @@ namespace Quadato.Installer.Configurations
         {
             if (m_Types.ContainsKey(chk))
             {
-                Tuple<uint, uint> v_chk = new Tuple<uint, uint>(0, 0);
+                Tuple<uint, uint> v_chk;
                 if (m_Types.TryGetValue(chk, out v_chk))
                 {
                     // Example: sIs("Lic", 2005) is true, sIs("Lic", 2010) is false because 2010

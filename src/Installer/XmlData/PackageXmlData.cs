@@ -93,7 +93,7 @@ namespace Quadato.Installer.XmlData {
                     foreach (XmlNode node in nodelist) {
                         if (languageids.Length > 0) languageids += ";";
                         // A missing Id adds an empty entry, e.g. "1;;3".
-                        languageids += GetAttributeValue((XmlNode)node, "Id");
+                        languageids += GetAttributeValue(node, "Id");
                     }
                     if (languageids.Length > 0) AddDataToDictionary("LanguageUids", languageids);
                 }
@@ -249,7 +249,7 @@ namespace Quadato.Installer.XmlData {
         /// </summary>
         private string GetDataFromEnvlist(string env) {
             string[] names = null;
-            var path = null as string;
+            string path = null;
             if (env.Contains(';')) {
                 names = env.Split(';');
                 try {

@@ -70,8 +70,8 @@ namespace Quadato.Installer.XmlData {
                 try {
                     XmlNodeList nodelist = xmldoc.SelectNodes("//Settings/ExportedProperties/Property");
                     foreach (XmlNode node in nodelist) {
-                        string key = node.Attributes["Name"].Value.ToString();
-                        int typev = Convert.ToInt32(node.Attributes["Type"].Value.ToString());
+                        string key = node.Attributes["Name"].Value;
+                        int typev = Convert.ToInt32(node.Attributes["Type"].Value);
                         string val = node.InnerText;
                         switch (typev) {
                             case (int)PropertyType.Unprocessed:
@@ -94,7 +94,7 @@ namespace Quadato.Installer.XmlData {
                 try {
                     XmlNodeList nodelist = xmldoc.SelectNodes("//Settings/AppControl/Control");
                     foreach (XmlNode node in nodelist) {
-                        string key = node.Attributes["Name"].Value.ToString();
+                        string key = node.Attributes["Name"].Value;
                         string val = node.InnerText;
                         // AppControl keys share the dictionary with exported properties, so a name
                         // used in both throws here.
@@ -108,7 +108,7 @@ namespace Quadato.Installer.XmlData {
                     XmlNodeList nodelist = xmldoc.SelectNodes("//Settings/ProductSubdirs/ProductDir");
                     foreach (XmlNode node in nodelist) {
                         // A ProductDir without an id attribute throws and ends the section.
-                        string key = node.Attributes["id"].Value.ToString();
+                        string key = node.Attributes["id"].Value;
                         string val = node.InnerText;
                         m_ValueList.Add(val);
                     }
